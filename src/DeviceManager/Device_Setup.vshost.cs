@@ -1297,7 +1297,7 @@ namespace DeviceManager
                 bool bRun2=Run;
                 Run = false;
                 currHost.his.Clear();
-                currHost.SendMsg(HostMsgID.getHistory);
+                currHost.SendMsg(HostMsgID.getHis);
                 Run = bRun2;
             }
         }
@@ -1309,7 +1309,7 @@ namespace DeviceManager
                 bool bRun2 = Run;
                 Run=false;
                 currHost.his.Clear();
-                currHost.SendMsg(HostMsgID.getClrHis);
+                currHost.SendMsg(HostMsgID.clrHis);
                 Run = bRun2;
             }
         }
@@ -1318,7 +1318,7 @@ namespace DeviceManager
         {
             if (currHost != null)
             {
-                currHost.SendMsg(HostMsgID.setClrAl);
+                currHost.SendMsg(HostMsgID.clrAl);
             }
         }
 
@@ -1723,7 +1723,7 @@ namespace DeviceManager
                         {
                             rawData = ZalveFen.TPv3.Msg.SetData(
                                 currDev.Lan,
-                                new ZalveFen.TPv3.Msg.Data_ID((byte)ZalveFen.TPv3.Message_ID.Parameters, dev.Par[i].Index),
+                                new ZalveFen.TPv3.Msg.Data_ID((byte)ZalveFen.TPv3.Message_ID.Data, dev.Par[i].Index),
                                 dev.Par[i].ParBytes,out s
                             ),
                             textMsg=s
@@ -2441,7 +2441,7 @@ namespace DeviceManager
                 for (int i = 0; i < dev.ParCount; i++)
                 {
                     // A blocked alarm appends the ParBlockStr text to the value.
-                    if (dev.Par[i].Alarm == (byte)ZalveFen.TPv3.Device.Parameter.E_Alarm.BlockAlarm)
+                    if (dev.Par[i].Alarm == (byte)ZalveFen.TPv3.ParState.PAR_STATE_BLOCKED)
                         devParList[i].Cells["ColumnVal"].Value = dev.Par[i].ValueStr + " " + ResourceStrings.ParBlockStr;
                     else
                         devParList[i].Cells["ColumnVal"].Value = dev.Par[i].ValueStr;
@@ -2816,7 +2816,7 @@ namespace DeviceManager
                 try
                 {
                     byte[] b = Loader.GetLoaderKey(currHost.Key2());
-                    currHost.SendMsg(HostMsgID.writeDataFlash, b);
+                    currHost.SendMsg(HostMsgID.jmpLdr, b);
                     b = ZalveFen.TPv3.GetSubArray(b, 0, 8);
                     ClearForm();
                 }
@@ -2910,7 +2910,7 @@ namespace DeviceManager
             if (o != null)
             {
                 h.SendData += new Host.SendDataHandler(currHost_SendData);
-                h.SendMsg(HostMsgID.sendSettings, h.Mac);
+                h.SendMsg(HostMsgID.setData, h.Mac);
             }
             return o;
         }

@@ -183,7 +183,7 @@ namespace DeviceManager
                     try
                     {
                         Loader ldr = new Loader(data);
-                        if (ldr.MsgID == LdrMsg.RES_VER)
+                        if (ldr.MsgID == LdrMsg.MSG_VER)
                         {
                             // In loader mode no serial ports are added, so objList holds only
                             // LdrObj entries and this cast holds. A reply from an already listed
@@ -239,7 +239,7 @@ namespace DeviceManager
                     try
                     {
                         Loader ldr = new Loader(data);
-                        if (ldr.MsgID == LdrMsg.RES_VER)
+                        if (ldr.MsgID == LdrMsg.MSG_VER)
                         {
                             for (int i = 0; i < objList.Count; i++)
                             {

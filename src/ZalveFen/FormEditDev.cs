@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using TPv3;
+using static ZalveFen.TPv3;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Threading;

@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 namespace ZalveFen
 {
     // TPv3 --> Transport Protocol ver.3 helper class
-    public partial class TPv3
+    public static partial class TPv3
     {
         #region Constants
 
@@ -40,7 +40,7 @@ namespace ZalveFen
         /// when offset is at or past the end. For example, 10 bytes with offset 8 and len 5 give 2
         /// bytes.
         /// </summary>
-        public static byte[] GetSubArray(byte[] data, int offset, int len)
+        public static byte[] GetSubArray(this byte[] data, int offset, int len)
         {
             if (offset + len > data.Length)
             {
@@ -57,7 +57,7 @@ namespace ZalveFen
             return subArray;
         }
 
-        public static byte[] GetSubArray(byte[] data, int offset)
+        public static byte[] GetSubArray(this byte[] data, int offset)
         {
             if (offset >= data.Length)
             {
