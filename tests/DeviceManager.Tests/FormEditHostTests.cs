@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Text;
+using System.Windows.Forms;
+using DeviceManager;
+using Xunit;
+using ZalveFen;
+
+namespace DeviceManager.Tests
+{
+    public class FormEditHostTests
+    {
+        private static readonly byte[] MAC = { 0x00, 0x11, 0x22, 0x33, 0x44, 0x66 };
+
+        private static byte[] Rec(ParamID id, params byte[] value)
+        {
+            return new byte[] { (byte)id, (byte)value.Length }.Concat(value).ToArray();
+        }
+
+        // A host that answered getInfo and then getData with its settings (PROTOCOL.md)
+        private static Host Connected()
+        {
+            byte[] ver = Rec(ParamID.Ver, (byte)'H', (byte)'C', 0, 1, 0, 0, 1, 0);
+            byte[] name = Rec(ParamID.TxName, Encoding.GetEncoding(1251).GetBytes("Tower"));
+            Host h = Host.ParseInfo(new byte[] { (byte)HostMsgID.getInfo }.Concat(ver).Concat(name).ToArray(),
+                0x54, TPv3.DeviceType.Host, new PhysicalAddress(MAC));
+            h.ParseData(new byte[] { 0x54, (byte)TPv3.DeviceType.Host }.Concat(MAC).Concat(new byte[] { (byte)HostMsgID.getData })
+                .Concat(ver).Concat(name).Concat(Rec(ParamID.IPaddress, 10, 0, 0, 7)).Concat(Rec(ParamID.UDP_Port, 0xFE, 0xFF))
+                .Concat(Rec(ParamID.DateTime, 24, 5, 17, 12, 30, 0)).Concat(Rec(ParamID.AddPar, (byte)ParamID.DnsAddr))
+                .Concat(Rec(ParamID.DnsAddr, 10, 0, 0, 1)).ToArray());
+            return h;
+        }
+
+        private static void Set(Form f, string control, string text)
+        {
+            f.Controls.Find(control, true)[0].Text = text;
+        }
+
+        // The records of a datagram, after its 9-byte header
+        private static Dictionary<ParamID, byte[]> Records(byte[] d)
+        {
+            Dictionary<ParamID, byte[]> r = new Dictionary<ParamID, byte[]>();
+            for (int i = 9; i < d.Length; i += 2 + d[i + 1])
+                r[(ParamID)d[i]] = d.Skip(i + 2).Take(d[i + 1]).ToArray();
+            return r;
+        }
+
+        [Fact]
+        public void ChangedSettingsLeaveAsSetData()
+        {
+            Host h = Connected();
+            List<byte[]> sent = new List<byte[]>();
+            h.SendData += (s, e) => sent.Add(e.Data);
+            using (FormEditHost f = new FormEditHost(h, CultureInfo.CreateSpecificCulture("en-EN")))
+            {
+                Set(f, "textBoxName", "Mast");
+                Set(f, "textBoxUdpPort", "1234");
+                Assert.Null(f.SaveData());
+            }
+            byte[] d = Assert.Single(sent);
+            Assert.Equal(new byte[] { 0x54, 0x01 }.Concat(MAC).Concat(new byte[] { (byte)HostMsgID.setData }), d.Take(9));
+            Dictionary<ParamID, byte[]> r = Records(d);
+            Assert.Equal("Mast", Encoding.GetEncoding(1251).GetString(r[ParamID.TxName]));
+            Assert.Equal(new byte[] { 0xD2, 0x04 }, r[ParamID.UDP_Port]);
+            Assert.Equal(new byte[] { 10, 0, 0, 7 }, r[ParamID.IPaddress]);
+            Assert.Equal(new byte[] { 24, 5, 17, 12, 30, 0 }, r[ParamID.DateTime]);
+            Assert.Equal(new byte[] { 10, 0, 0, 1 }, r[ParamID.DnsAddr]);
+        }
+
+        [Fact]
+        public void MalformedIpKeepsFormOpenAndSendsNothing()
+        {
+            Host h = Connected();
+            List<byte[]> sent = new List<byte[]>();
+            h.SendData += (s, e) => sent.Add(e.Data);
+            using (FormEditHost f = new FormEditHost(h, CultureInfo.CreateSpecificCulture("en-EN")))
+            {
+                Set(f, "textBoxName", "Mast");
+                Set(f, "textBoxIp", "10.0.0.300");
+                // buttonOk_Click shows this and leaves the form open
+                Assert.Equal(ResourceStrings.IpAddrStr + " 10.0.0.300", f.SaveData());
+            }
+            Assert.Empty(sent);
+            Assert.Equal("Tower", h.hostCfg.name.Data);
+        }
+    }
+}
