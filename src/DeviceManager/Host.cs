@@ -324,7 +324,6 @@ namespace DeviceManager
                 AddNodeData(msg, index, TPv3.Message_ID.SetLAN, new byte[] { dev.Lan });
                 node.Lan = dev.Lan;
             }
-            msg.RemoveAt(msg.Count - 1);
             if (dev.Name != node.Name)
                 AddNodeData(msg, index, TPv3.Message_ID.SetData, TPv3.Msg.Data_ID.NameID().IDarray, dev.NameBytes);
             if (dev.SerialNr != node.SerialNr)
@@ -365,7 +364,7 @@ namespace DeviceManager
         /// </summary>
         public bool CreateAndSendRequest(int repeat)
         {
-            if (repeat < 0)
+            if (repeat <= 0)
                 return false;
             if (msgType == HostMsgID.nullMsg)
                 msgType = HostMsgID.getData;
@@ -526,7 +525,7 @@ namespace DeviceManager
                     AddFields = v.Select(b => (ParamID)b).ToArray();
                     break;
                 case ParamID.HisData:
-                    his.Parse(this, Enumerable.Reverse(v).ToArray());
+                    his.Parse(this, v);
                     break;
                 case ParamID.Nodes:
                     // [DeviceType][LAN] a node; a node's index is its place in the list
@@ -633,7 +632,7 @@ namespace DeviceManager
             {
                 foreach (Loader.BtpHeader b in FormMain.appArray)
                 {
-                    if (info.CompareHeader(b.Info) && BuildDate(b.Info) < BuildDate(update != null ? update.Info : info))
+                    if (info.CompareHeader(b.Info) && BuildDate(b.Info) > BuildDate(update != null ? update.Info : info))
                         update = b;
                 }
             }
@@ -648,7 +647,7 @@ namespace DeviceManager
         private void node_DataRenew(object sender, EventArgs e)
         {
             if (NodeRenew != null)
-                NodeRenew(this, e);
+                NodeRenew(sender, e);
         }
         #endregion
     }
