@@ -321,7 +321,7 @@ class Loader:
                 path = os.path.join(self.images, "%s_%s.bin" % (self.mac.hex(), kind))
                 with open(path, "wb") as f:
                     f.write(image)
-                log("loader %s: %s image, %d bytes, %s -> %s" % (self.mac.hex(), kind, len(image), image[:2], path))
+                log("loader %s: %s image %s..., %d bytes -> %s" % (self.mac.hex(), kind, image[:8].hex(), len(image), path))
                 if kind == "app":
                     self.app = image[:8]
                 else:
@@ -386,7 +386,7 @@ class Host:
         if self.loader.app:
             self.app, self.loader.app = self.loader.app, None
         self.mode, self.quiet = "app", time.time() + 3
-        log("host: restarts with %s" % self.app)
+        log("host: restarts running %s" % self.app.hex())
 
     def take(self, body):
         """setData: the settings as edited."""
