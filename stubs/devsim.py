@@ -1,9 +1,9 @@
 #!/usr/bin/env python3
-"""Stand-in for the hardware DeviceManager talks to, for machines without it (see
-/work/shared/PROTOCOL.md for the wire formats):
+"""Stand-in for the hardware DeviceManager talks to, for machines without it. It speaks the wire
+formats of the program's Host, Loader, FormLoader and TPv3 classes:
 
-- a host controller on UDP 65534 with its loader, and a bus of bus devices of the types that
-  devices.json describes;
+- a host controller on UDP 65534 with its loader, and an RS-485 bus of up to three devices of
+  the types that devices.json describes;
 - a bare loader with a MAC of its own, always in its loader;
 - the same bus devices on a serial line: a pseudo-terminal linked as --tty (e.g. /dev/ttyUSB0).
 
