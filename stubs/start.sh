@@ -7,13 +7,13 @@
 # Builds the program and the shim when needed, starts Xvfb when there is no DISPLAY, and puts
 # devsim.py and the program into two network namespaces joined only by a veth pair, so that no
 # datagram leaves this machine. Everything it started is stopped when the program exits.
-# Needs root. DEVSIM_IMAGES: folder for the images the loaders receive (/tmp/devsim-images);
+# Needs root. DM_TTY: where the serial line is linked (/dev/ttyUSB0). DEVSIM_IMAGES: folder for the images the loaders receive (/tmp/devsim-images);
 # the stand-in's output goes to DEVSIM_LOG (/tmp/devsim.log).
 set -e
 ROOT=$(cd "$(dirname "$0")/.." && pwd)
 EXE=$ROOT/src/bin/Debug/net48/DeviceManager.exe
 SHIM=$ROOT/stubs/bin/modemshim.so
-TTY=/dev/ttyUSB0
+TTY=${DM_TTY:-/dev/ttyUSB0}
 NS_DEV=dm-dev-$$ NS_APP=dm-app-$$
 PIDS=()
 
