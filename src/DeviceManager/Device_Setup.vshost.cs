@@ -1310,6 +1310,7 @@ namespace DeviceManager
                 bool bRun2 = Run;
                 Run=false;
                 currHost.his.Clear();
+                textBoxHistory.Clear();
                 currHost.SendMsg(HostMsgID.clrHis);
                 Run = bRun2;
             }
