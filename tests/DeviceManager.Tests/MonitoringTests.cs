@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using DeviceManager;
+using Xunit;
+using ZalveFen;
+
+namespace DeviceManager.Tests
+{
+    /// <summary>
+    /// Issue 7, jobs 2, 3, 5 and 7: the device list, host monitoring, history and the alarm
+    /// report, driven through the forms' own handlers with host answers built from PROTOCOL.md.
+    /// </summary>
+    public class MonitoringTests
+    {
+        private static readonly byte[] MAC = { 0x02, 0x00, 0x4D, 0x00, 0x00, 0x09 };
+        private const byte DEV_TYPE = 79;
+
+        private static object Call(object o, string name, params object[] args)
+        {
+            return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
+        }
+
+        private static byte[] Rec(ParamID id, params byte[] value)
+        {
+            return new byte[] { (byte)id, (byte)value.Length }.Concat(value).ToArray();
+        }
+
+        private static byte[] Node(TPv3.Message_ID id, params byte[] payload)
+        {
+            return Rec(ParamID.NodeData, new byte[] { 0, (byte)id }.Concat(payload).ToArray());
+        }
+
+        // [54][Host][MAC][HostMsgID][records]
+        private static byte[] Answer(HostMsgID id, params byte[][] records)
+        {
+            return new byte[] { 0x54, (byte)TPv3.DeviceType.Host }.Concat(MAC).Concat(new byte[] { (byte)id })
+                .Concat(records.SelectMany(r => r)).ToArray();
+        }
+
+        // Data, group 1: attribute i (all three, as a host sends them)
+        private static byte[] Attr(byte i, string text)
+        {
+            return Node(TPv3.Message_ID.Data, new byte[] { 2, 1, i, (byte)(text.Length + 1) }.Concat(Encoding.ASCII.GetBytes(text)).ToArray());
+        }
+
+        private static byte[] Info()
+        {
+            return Answer(HostMsgID.getInfo, Rec(ParamID.Ver, (byte)'H', (byte)'C', 0, 1, 0, 0, 1, 0),
+                Rec(ParamID.TxName, Encoding.ASCII.GetBytes("Tower")));
+        }
+
+        // getDev: the node's readings, the first parameter with the given alarm byte
+        private static byte[] Values(byte alarm)
+        {
+            List<byte> vv = new List<byte> { 0 };
+            for (int i = 0; i < TPv3.deviceConst[DEV_TYPE].parameter.Length; i++)
+                vv.AddRange(new byte[] { 0xD2, 0x04, (byte)(i == 0 ? alarm : 0), 0 });
+            return Answer(HostMsgID.getDev, Rec(ParamID.DateTime, 26, 1, 2, 3, 4, 5),
+                Node(TPv3.Message_ID.VarValues, vv.ToArray()), Node(TPv3.Message_ID.ClearLine));
+        }
+
+        // FormMain connected to a host picked in the device list, after its getData answer
+        private static FormMain Connected(List<byte[]> sent)
+        {
+            FormMain f = new FormMain();
+            f.Show();
+            FormDevices.SelObj so = new FormDevices.SelObj();
+            so.host = Host.ParseInfo(Info().Skip(8).ToArray(), 0x54, TPv3.DeviceType.Host, new PhysicalAddress(MAC));
+            so.ucl = new List<UdpClient>();
+            so.host.SendData += (s, e) => sent.Add(e.Data);
+            Call(f, "StartHost", so);
+            Call(f, "ParseMsg", Answer(HostMsgID.getData, Rec(ParamID.TxName, Encoding.ASCII.GetBytes("Tower")),
+                Rec(ParamID.Nodes, DEV_TYPE, 2), Node(TPv3.Message_ID.Response, DEV_TYPE, 0),
+                Attr(0, "1.0"), Attr(1, "Amp"), Attr(2, "SN1"), Node(TPv3.Message_ID.ClearLine)));
+            return f;
+        }
+
+        private static FormDevices Listed()
+        {
+            FormDevices f = new FormDevices(CultureInfo.CreateSpecificCulture("en-EN"), false);
+            f.Show();
+            Call(f, "ParseMsg", Info());
+            // The serial ports follow a second later; the buttons come back after them
+            Button select = StartTests.Field<Button>(f, "buttonSelect");
+            for (int i = 0; i < 50 && !select.Enabled; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                Application.DoEvents();
+            }
+            return f;
+        }
+
+        [Fact]
+        public void DeviceListSelectsHostAndSelectWithoutRowAborts()
+        {
+            FormDevices f = Listed();
+            DataGridView grid = StartTests.Field<DataGridView>(f, "dataGridViewDev");
+            Assert.Equal("Tower (54)", grid.Rows[0].Cells[1].Value);
+            grid.Rows[0].Selected = true;
+            Call(f, "buttonSelect_Click", f, EventArgs.Empty);
+            Assert.Equal(DialogResult.OK, f.DialogResult);
+            Assert.Equal("Tower", ((FormDevices.SelObj)f.currObj).host.hostCfg.name.Data);
+
+            f = Listed();
+            StartTests.Field<DataGridView>(f, "dataGridViewDev").ClearSelection();
+            Call(f, "buttonSelect_Click", f, EventArgs.Empty);
+            Assert.Equal(DialogResult.Abort, f.DialogResult);
+            Assert.Null(f.currObj);
+        }
+
+        [Fact]
+        public void HostAnswersFillTreeGridAndBoxAndSilenceClearsForm()
+        {
+            List<byte[]> sent = new List<byte[]>();
+            using (FormMain f = Connected(sent))
+            {
+                TreeView tree = StartTests.Field<TreeView>(f, "treeView1");
+                Call(f, "ParseMsg", Values(1));
+                Assert.Contains(StartTests.Field<TextBox>(f, "textBoxHostInfo").Lines, l => l.EndsWith("Tower"));
+                tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                DataGridView grid = StartTests.Field<DataGridView>(f, "dataGridView1");
+                Assert.Equal(TPv3.deviceConst[DEV_TYPE].parameter.Length, grid.Rows.Count);
+                Assert.Equal("Amp", StartTests.Field<TextBox>(f, "textBoxName").Text);
+                Assert.NotEmpty(StartTests.Field<TextBox>(f, "textBoxWarn").Lines);
+                // Two polls without an answer: the host is given up
+                Call(f, "SendUdpMsg");
+                Call(f, "SendUdpMsg");
+                Assert.Empty(tree.Nodes);
+                Assert.Equal((byte)HostMsgID.getDev, sent.Last()[8]);
+            }
+        }
+
+        [Fact]
+        public void HistoryIsReadAndCleared()
+        {
+            List<byte[]> sent = new List<byte[]>();
+            using (FormMain f = Connected(sent))
+            {
+                TextBox box = StartTests.Field<TextBox>(f, "textBoxHistory");
+                Call(f, "buttonHisRead_Click", f, EventArgs.Empty);
+                Assert.Equal((byte)HostMsgID.getHis, sent.Last()[8]);
+                Call(f, "ParseMsg", Answer(HostMsgID.getHis, Rec(ParamID.HisData, Encoding.ASCII.GetBytes("Amp(2): Stop"))));
+                Assert.Equal(new[] { "1\tAmp(2): Stop" }, box.Lines);
+                Call(f, "buttonHisClear_Click", f, EventArgs.Empty);
+                Assert.Equal((byte)HostMsgID.clrHis, sent.Last()[8]);
+                Assert.Empty(box.Lines);
+                Call(f, "buttonClrAl_Click", f, EventArgs.Empty);
+                Assert.Equal((byte)HostMsgID.clrAl, sent.Last()[8]);
+            }
+        }
+
+        [Fact]
+        public void NewAlarmInEditModeWritesReport()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "dm-rep-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string old = Environment.CurrentDirectory;
+            FormMain.devEdit = true;
+            try
+            {
+                Environment.CurrentDirectory = dir;
+                using (FormMain f = Connected(new List<byte[]>()))
+                {
+                    Call(f, "ParseMsg", Values(0));
+                    Assert.False(Directory.Exists(Path.Combine(dir, "Reports")));
+                    Call(f, "ParseMsg", Values(1));
+                }
+                string html = File.ReadAllText(Directory.GetFiles(Path.Combine(dir, "Reports"), "report*.html").Single());
+                Assert.Contains("Tower", html);
+                Assert.Contains("Amp(2)", html);
+                Assert.Contains(TPv3.deviceConst[DEV_TYPE].parameter[0].name + "</td>", html);
+            }
+            finally
+            {
+                FormMain.devEdit = false;
+                Environment.CurrentDirectory = old;
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}
