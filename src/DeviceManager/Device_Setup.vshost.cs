@@ -274,7 +274,7 @@ namespace DeviceManager
             this.dataGridView1.ShowCellErrors = false;
             this.dataGridView1.ShowCellToolTips = false;
             this.dataGridView1.ColumnHeaderMouseClick += new System.Windows.Forms.DataGridViewCellMouseEventHandler(this.dataGridView1_ColumnHeaderMouseClick);
-            this.dataGridView1.ColumnHeaderMouseDoubleClick += new System.Windows.Forms.DataGridViewCellMouseEventHandler(this.dataGridView1_ColumnHeaderMouseDoubleClick);
+            this.dataGridView1.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.dataGridView1_ColumnHeaderMouseDoubleClick);
             this.dataGridView1.RowsAdded += new System.Windows.Forms.DataGridViewRowsAddedEventHandler(this.dataGridView1_RowsAdded);
             // 
             // ColumnName
@@ -2709,12 +2709,12 @@ namespace DeviceManager
         private const int CELL_WIDTH = 150;
 
         /// <summary>
-        /// A double click flips the saved Sort setting, and the header mark and the grid follow at
-        /// once.
+        /// A double click on the header flips the saved Sort setting, and the header mark and the
+        /// grid follow at once. (Mono never raises ColumnHeaderMouseDoubleClick, hence the hit test.)
         /// </summary>
-        private void dataGridView1_ColumnHeaderMouseDoubleClick(object sender, DataGridViewCellMouseEventArgs e)
+        private void dataGridView1_ColumnHeaderMouseDoubleClick(object sender, MouseEventArgs e)
         {
-            if (e.Button == MouseButtons.Left)
+            if (e.Button == MouseButtons.Left && dataGridView1.HitTest(e.X, e.Y).Type == DataGridViewHitTestType.ColumnHeader)
             {
                 Properties.Settings s=Properties.Settings.Default;
                 s.Sort = !s.Sort;
