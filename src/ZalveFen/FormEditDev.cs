@@ -40,6 +40,7 @@ namespace ZalveFen
             // The Calc combo lists the enum names, so CalcStr values must be one of these names.
             ColumnCalc.Items.AddRange(Enum.GetNames(typeof(Calc)));
             this.dev = dev;
+            Text += " - " + dev.Type.ToString();
             DevToForm();
         }
 
@@ -47,7 +48,6 @@ namespace ZalveFen
             parRowList.Clear();
             comboBoxLAN.Text = dev.Lan.ToString();
             textBoxName.Text = dev.Name;
-            Text += " - " + dev.Type.ToString();
             textBoxSerial.Text = dev.SerialNr;
             DataGridViewRow row;
             bool writeCmdEnable;
