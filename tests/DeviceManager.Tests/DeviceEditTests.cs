@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using DeviceManager;
+using Xunit;
+using ZalveFen;
+
+namespace DeviceManager.Tests
+{
+    /// <summary>
+    /// Device commands and device settings, from FormMain and FormEditDev to the host's datagrams.
+    /// </summary>
+    public class DeviceEditTests
+    {
+        private static readonly byte[] MAC = { 0x00, 0x11, 0x22, 0x33, 0x44, 0x77 };
+
+        private static byte[] Rec(ParamID id, params byte[] value)
+        {
+            return new byte[] { (byte)id, (byte)value.Length }.Concat(value).ToArray();
+        }
+
+        private static byte[] Head(HostMsgID id)
+        {
+            return new byte[] { 0x54, 0x01 }.Concat(MAC).Concat(new byte[] { (byte)id }).ToArray();
+        }
+
+        // A host with raw mode and one node (type 79, LAN 2) whose parameter 0 has min 44.0, max 52.0, scale 60.0
+        private static Host Connected()
+        {
+            byte[] ver = Rec(ParamID.Ver, (byte)'H', (byte)'C', 0, 1, 0, 0, 1, 0);
+            byte[] name = Rec(ParamID.TxName, Encoding.GetEncoding(1251).GetBytes("Tower"));
+            Host h = Host.ParseInfo(new byte[] { (byte)HostMsgID.getInfo }.Concat(ver).Concat(name).ToArray(),
+                0x54, TPv3.DeviceType.Host, new PhysicalAddress(MAC));
+            h.ParseData(new byte[] { 0x54, (byte)TPv3.DeviceType.Host }.Concat(MAC).Concat(new byte[] { (byte)HostMsgID.getData })
+                .Concat(Rec(ParamID.RawData, 0)).Concat(Rec(ParamID.Nodes, 79, 2))
+                .Concat(Rec(ParamID.NodeData, 0, (byte)TPv3.Message_ID.Response, 79, 0))
+                .Concat(Rec(ParamID.NodeData, 0, (byte)TPv3.Message_ID.Data, 2, 2, 0, 0xB8, 1, 0x08, 2, 0x58, 2, 0, 3, 1, 0, 0, 0, 0))
+                .Concat(Rec(ParamID.NodeData, 0, (byte)TPv3.Message_ID.ClearLine)).ToArray());
+            return h;
+        }
+
+        private static object Call(object o, string method, params object[] args)
+        {
+            return o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
+        }
+
+        private static List<byte[]> Sent(Host h)
+        {
+            List<byte[]> sent = new List<byte[]>();
+            h.SendData += (s, e) => sent.Add(e.Data);
+            return sent;
+        }
+
+        [Fact]
+        public void StopButtonInRawModeGoesOutAsCommandFrame()
+        {
+            Host h = Connected();
+            DeviceManager.Properties.Settings.Default.Lang = 1;
+            using (FormMain f = new FormMain())
+            {
+                Call(f, "StartHost", new FormDevices.SelObj { host = h, ucl = new List<UdpClient>() });
+                Call(f, "rawModeToolStripMenuItem_Click", null, EventArgs.Empty);
+                List<byte[]> sent = Sent(h);
+                typeof(FormMain).GetField("currDev", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(f, new FormMain.DevCtr(2));
+
+                Call(f, "btn_Click", new Button { TabIndex = 2 }, EventArgs.Empty);
+
+                string s;
+                Assert.Equal(2, sent.Count);
+                Assert.Equal(Head(HostMsgID.rdr).Concat(TPv3.Msg.Command(2, 2, out s)), sent[0]);
+                Assert.Equal(Head(HostMsgID.rdr).Concat(TPv3.Msg.ClearLine(out s)), sent[1]);
+            }
+        }
+
+        [Fact]
+        public void EditedLimitsLeaveAsSetDataAndMinAboveMaxIsKept()
+        {
+            Host h = Connected();
+            List<byte[]> sent = Sent(h);
+            using (FormEditDev f = new FormEditDev(h.devCfg.nodes[0].CopyEditParam(), CultureInfo.CreateSpecificCulture("en-EN"), true))
+            {
+                DataGridView grid = (DataGridView)f.Controls.Find("dataGridViewEditPar", true)[0];
+                foreach (string[] edit in new[] { new[] { "ColumnMinValue", "53" }, new[] { "ColumnMaxValue", "50" }, new[] { "ColumnMinValue", "45" } })
+                {
+                    DataGridViewCellParsingEventArgs e = new DataGridViewCellParsingEventArgs(0, grid.Columns[edit[0]].Index, edit[1], typeof(string), null);
+                    Call(f, "dataGridViewEditParameter_CellParsing", grid, e);
+                }
+                Assert.Equal(new ushort[] { 450, 500 }, new[] { f.dev.Par[0].Min, f.dev.Par[0].Max });
+
+                h.SendMsg(f.dev, 0);
+                Assert.Equal(Head(HostMsgID.setDev).Concat(Rec(ParamID.NodeData, 0, (byte)TPv3.Message_ID.SetData, 2, 2, 0,
+                    0xC2, 1, 0xF4, 1, 0x58, 2, 0, 3, 1, 0, 0, 0, 0)), sent.Single());
+            }
+        }
+    }
+}
