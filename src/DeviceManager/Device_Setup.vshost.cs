@@ -1207,6 +1207,7 @@ namespace DeviceManager
                             if (i < btnItem.Count)
                             {
                                 btnItem[i].Text = dev.Cmd[i];
+                                btnItem[i].TabIndex = dev.CmdNr[i];
                                 btnItem[i].Visible = dev.Cmd[i].Length > 0;
                                 btnItem[i].Refresh();
                             }
@@ -1224,6 +1225,7 @@ namespace DeviceManager
                         for (int i = 0; i < btnItem.Count; i++)
                         {
                             btnItem[i].Text = dev.Cmd[i];
+                            btnItem[i].TabIndex = dev.CmdNr[i];
                             btnItem[i].Visible = dev.Cmd[i].Length > 0;
                             btnItem[i].Refresh();
                         }
