@@ -20,6 +20,11 @@ namespace DeviceManager.Tests
     {
         private static readonly byte[] MAC = { 0x00, 0x11, 0x22, 0x33, 0x44, 0x77 };
 
+        public DeviceEditTests()
+        {
+            TPv3.Init();
+        }
+
         private static byte[] Rec(ParamID id, params byte[] value)
         {
             return new byte[] { (byte)id, (byte)value.Length }.Concat(value).ToArray();
@@ -67,13 +72,21 @@ namespace DeviceManager.Tests
                 Call(f, "StartHost", new FormDevices.SelObj { host = h, ucl = new List<UdpClient>() });
                 Call(f, "rawModeToolStripMenuItem_Click", null, EventArgs.Empty);
                 List<byte[]> sent = Sent(h);
-                typeof(FormMain).GetField("currDev", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(f, new FormMain.DevCtr(2));
+                // The buttons of a type 79 device, then those of a type whose Stop comes first
+                TPv3.deviceConst[110].command = new[] { new TPv3.DeviceJson.NameValue("Stop", 2), new TPv3.DeviceJson.NameValue("Start", 1) };
+                TPv3.Device dev = new TPv3.Device(1, 4, 110);
+                Call(f, "Btns", new TPv3.Device(0, 2, 79), true);
+                Call(f, "Btns", dev, true);
+                typeof(FormMain).GetField("currDev", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(f, dev);
+                Button stop = StartTests.Field<List<Button>>(f, "btnItem")[0];
+                TPv3.Init();
 
-                Call(f, "btn_Click", new Button { TabIndex = 2 }, EventArgs.Empty);
+                Call(f, "btn_Click", stop, EventArgs.Empty);
 
                 string s;
+                Assert.Equal("Stop", stop.Text);
                 Assert.Equal(2, sent.Count);
-                Assert.Equal(Head(HostMsgID.rdr).Concat(TPv3.Msg.Command(2, 2, out s)), sent[0]);
+                Assert.Equal(Head(HostMsgID.rdr).Concat(TPv3.Msg.Command(4, 2, out s)), sent[0]);
                 Assert.Equal(Head(HostMsgID.rdr).Concat(TPv3.Msg.ClearLine(out s)), sent[1]);
             }
         }
