@@ -178,8 +178,11 @@ namespace DeviceManager
         {
             if (!FormMain.loadFromFile || dataToSend != null || openFileDialog1.ShowDialog() != DialogResult.OK)
                 return;
-            FormMain.fsw.EnableRaisingEvents = false;
+            if (FormMain.fsw != null)
+                FormMain.fsw.EnableRaisingEvents = false;
             WriteFirmwareFile(openFileDialog1.FileName);
+            if (FormMain.fsw == null)
+                return;
             FormMain.fswPath = openFileDialog1.FileName;
             FileInfo fi = new FileInfo(FormMain.fswPath);
             FormMain.fsw.Path = fi.DirectoryName;
