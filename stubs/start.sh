@@ -31,6 +31,7 @@ fi
 
 cleanup() {
     trap - EXIT INT TERM
+    PIDS+=($(ip netns pids "$NS_APP" 2>/dev/null))
     for pid in "${PIDS[@]}"; do kill "$pid" 2>/dev/null || true; done
     for pid in "${PIDS[@]}"; do wait "$pid" 2>/dev/null || true; done
     ip netns del "$NS_APP" 2>/dev/null || true
@@ -69,3 +70,5 @@ for _ in $(seq 50); do [ -e "$TTY" ] && break; sleep 0.1; done
 ip netns exec "$NS_APP" env MONO_IOMAP=all LD_PRELOAD="$SHIM" DISPLAY="$DISPLAY" mono "$EXE" "$@" &
 PIDS+=($!)
 wait $! || true
+# Application.Restart (language menu) starts a new copy in the same namespace: wait for it too
+while [ -n "$(ip netns pids "$NS_APP")" ]; do sleep 1; done
