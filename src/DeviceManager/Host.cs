@@ -111,13 +111,8 @@ namespace DeviceManager
 
         public string MacString
         {
-            get
-            {
-                string _str = Mac.ToString();
-                for (int i = _str.Length - 2; i > 0; i -= 2)
-                    _str = _str.Insert(i, ":");
-                return _str;
-            }
+            // Written as a loader writes its MAC
+            get { return new Loader { Mac = Mac }.MacString; }
         }
 
         public string IpString
