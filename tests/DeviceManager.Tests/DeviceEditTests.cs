@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using DeviceManager;
 using Xunit;
 using ZalveFen;
+using static DeviceManager.Tests.Wire;
 
 namespace DeviceManager.Tests
 {
@@ -23,11 +24,6 @@ namespace DeviceManager.Tests
         public DeviceEditTests()
         {
             TPv3.Init();
-        }
-
-        private static byte[] Rec(ParamID id, params byte[] value)
-        {
-            return new byte[] { (byte)id, (byte)value.Length }.Concat(value).ToArray();
         }
 
         private static byte[] Head(HostMsgID id)
@@ -48,11 +44,6 @@ namespace DeviceManager.Tests
                 .Concat(Rec(ParamID.NodeData, 0, (byte)TPv3.Message_ID.Data, 2, 2, 0, 0xB8, 1, 0x08, 2, 0x58, 2, 0, 3, 1, 0, 0, 0, 0))
                 .Concat(Rec(ParamID.NodeData, 0, (byte)TPv3.Message_ID.ClearLine)).ToArray());
             return h;
-        }
-
-        private static object Call(object o, string method, params object[] args)
-        {
-            return o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
         }
 
         private static List<byte[]> Sent(Host h)

@@ -7,17 +7,13 @@ using System.Windows.Forms;
 using DeviceManager;
 using Xunit;
 using ZalveFen;
+using static DeviceManager.Tests.Wire;
 
 namespace DeviceManager.Tests
 {
     public class FormEditHostTests
     {
         private static readonly byte[] MAC = { 0x00, 0x11, 0x22, 0x33, 0x44, 0x66 };
-
-        private static byte[] Rec(ParamID id, params byte[] value)
-        {
-            return new byte[] { (byte)id, (byte)value.Length }.Concat(value).ToArray();
-        }
 
         // A host that answered getInfo and then getData with its settings (PROTOCOL.md)
         private static Host Connected()

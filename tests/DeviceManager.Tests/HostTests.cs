@@ -6,6 +6,7 @@ using System.Text;
 using DeviceManager;
 using Xunit;
 using ZalveFen;
+using static DeviceManager.Tests.Wire;
 
 namespace DeviceManager.Tests
 {
@@ -22,11 +23,6 @@ namespace DeviceManager.Tests
             TPv3.Init();
         }
 
-        private static byte[] Rec(ParamID id, params byte[] value)
-        {
-            return new byte[] { (byte)id, (byte)value.Length }.Concat(value).ToArray();
-        }
-
         private static byte[] Text(ParamID id, string s)
         {
             return Rec(id, Encoding.GetEncoding(1251).GetBytes(s));
@@ -35,8 +31,7 @@ namespace DeviceManager.Tests
         // A host's answer: [54][Host][MAC][HostMsgID][records]
         private static byte[] Answer(HostMsgID id, params byte[][] records)
         {
-            return new byte[] { 0x54, (byte)TPv3.DeviceType.Host }.Concat(MAC).Concat(new byte[] { (byte)id })
-                .Concat(records.SelectMany(r => r)).ToArray();
+            return Wire.Answer(MAC, id, records);
         }
 
         // Loader.AppInfo: type, CPU, version, type version, language, (year << 9 | day)

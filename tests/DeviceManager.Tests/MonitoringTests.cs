@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using DeviceManager;
 using Xunit;
 using ZalveFen;
+using static DeviceManager.Tests.Wire;
 
 namespace DeviceManager.Tests
 {
@@ -23,16 +24,6 @@ namespace DeviceManager.Tests
         private static readonly byte[] MAC = { 0x02, 0x00, 0x4D, 0x00, 0x00, 0x09 };
         private const byte DEV_TYPE = 79;
 
-        private static object Call(object o, string name, params object[] args)
-        {
-            return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
-        }
-
-        private static byte[] Rec(ParamID id, params byte[] value)
-        {
-            return new byte[] { (byte)id, (byte)value.Length }.Concat(value).ToArray();
-        }
-
         private static byte[] Node(TPv3.Message_ID id, params byte[] payload)
         {
             return Rec(ParamID.NodeData, new byte[] { 0, (byte)id }.Concat(payload).ToArray());
@@ -41,8 +32,7 @@ namespace DeviceManager.Tests
         // [54][Host][MAC][HostMsgID][records]
         private static byte[] Answer(HostMsgID id, params byte[][] records)
         {
-            return new byte[] { 0x54, (byte)TPv3.DeviceType.Host }.Concat(MAC).Concat(new byte[] { (byte)id })
-                .Concat(records.SelectMany(r => r)).ToArray();
+            return Wire.Answer(MAC, id, records);
         }
 
         // Data, group 1: attribute i (all three, as a host sends them)

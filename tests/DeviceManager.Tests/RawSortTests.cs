@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using DeviceManager;
 using Xunit;
 using ZalveFen;
+using static DeviceManager.Tests.Wire;
 
 namespace DeviceManager.Tests
 {
@@ -21,20 +22,9 @@ namespace DeviceManager.Tests
         private static readonly byte[] MAC = { 0x02, 0x00, 0x4D, 0x00, 0x00, 0x09 };
         private const BindingFlags ANY = BindingFlags.NonPublic | BindingFlags.Instance;
 
-        private static byte[] Rec(ParamID id, params byte[] value)
-        {
-            return new byte[] { (byte)id, (byte)value.Length }.Concat(value).ToArray();
-        }
-
         private static byte[] Answer(HostMsgID id, params byte[][] records)
         {
-            return new byte[] { 0x54, (byte)TPv3.DeviceType.Host }.Concat(MAC).Concat(new byte[] { (byte)id })
-                .Concat(records.SelectMany(r => r)).ToArray();
-        }
-
-        private static object Call(object o, string name, params object[] args)
-        {
-            return o.GetType().GetMethod(name, ANY).Invoke(o, args);
+            return Wire.Answer(MAC, id, records);
         }
 
         // Listed, then connected through StartHost; the getData answer adds the records given
