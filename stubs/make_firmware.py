@@ -4,7 +4,7 @@
 
     python3 stubs/make_firmware.py [output folder]
 
-The device stand-in imports this file (app_info, parse_name, container, NAMES).
+The device stand-in imports this file (YEAR, app_info, parse_name).
 
 Container (the inverse of Loader.BtpHeader and its Decode):
     [key: 128 bytes]
