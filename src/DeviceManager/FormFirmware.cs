@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace DeviceManager
@@ -30,7 +29,7 @@ namespace DeviceManager
 
         /// <summary>
         /// The ticked images are queued as FormMain.FirmwareUpdate queues the host's updates,
-        /// loaders first (OrderBy keeps the list order within each group).
+        /// loaders first, then the applications, each in list order.
         /// </summary>
         private void buttonOk_Click(object sender, EventArgs e)
         {
@@ -41,10 +40,15 @@ namespace DeviceManager
                 return;
             }
             Ats = new Queue<FormLoader.AppToSend>();
-            foreach (Loader.BtpHeader h in checkedListBoxApp.CheckedIndices.Cast<int>().Select(i => apps[i]).OrderBy(h => h.Info.HostType != "LD"))
+            foreach (int i in checkedListBoxApp.CheckedIndices)
             {
-                LdrMsg msg = h.Info.HostType == "LD" ? LdrMsg.MSG_LDR : LdrMsg.MSG_APP;
-                Ats.Enqueue(new FormLoader.AppToSend(h.GetBinData(), h.Info.ToString(), msg, h.ConfAddr));
+                if (apps[i].Info.HostType == "LD")
+                    Ats.Enqueue(new FormLoader.AppToSend(apps[i].GetBinData(), apps[i].Info.ToString(), LdrMsg.MSG_LDR, apps[i].ConfAddr));
+            }
+            foreach (int i in checkedListBoxApp.CheckedIndices)
+            {
+                if (apps[i].Info.HostType != "LD")
+                    Ats.Enqueue(new FormLoader.AppToSend(apps[i].GetBinData(), apps[i].Info.ToString(), LdrMsg.MSG_APP, apps[i].ConfAddr));
             }
             DialogResult = DialogResult.OK;
         }

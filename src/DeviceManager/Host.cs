@@ -517,7 +517,9 @@ namespace DeviceManager
                         RawData = new Redirect();
                     break;
                 case ParamID.AddPar:
-                    AddFields = v.Select(b => (ParamID)b).ToArray();
+                    AddFields = new ParamID[v.Length];
+                    for (int i = 0; i < v.Length; i++)
+                        AddFields[i] = (ParamID)v[i];
                     break;
                 case ParamID.HisData:
                     his.Parse(this, v);
@@ -595,7 +597,10 @@ namespace DeviceManager
                 case ParamID.SnmpData:
                     return new byte[] { (byte)(Snmp.EnableSnmp ? 1 : 0) };
                 case ParamID.AddPar:
-                    return (AddFields ?? new ParamID[0]).Select(p => (byte)p).ToArray();
+                    byte[] add = new byte[AddFields == null ? 0 : AddFields.Length];
+                    for (int i = 0; i < add.Length; i++)
+                        add[i] = (byte)AddFields[i];
+                    return add;
                 default:
                     return null;
             }
