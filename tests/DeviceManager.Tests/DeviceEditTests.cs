@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
@@ -26,23 +25,16 @@ namespace DeviceManager.Tests
             TPv3.Init();
         }
 
-        private static byte[] Head(HostMsgID id)
-        {
-            return new byte[] { 0x54, 0x01 }.Concat(MAC).Concat(new byte[] { (byte)id }).ToArray();
-        }
-
         // A host with raw mode and one node (type 79, LAN 2) whose parameter 0 has min 44.0, max 52.0, scale 60.0
         private static Host Connected()
         {
             byte[] ver = Rec(ParamID.Ver, (byte)'H', (byte)'C', 0, 1, 0, 0, 1, 0);
             byte[] name = Rec(ParamID.TxName, Encoding.GetEncoding(1251).GetBytes("Tower"));
-            Host h = Host.ParseInfo(new byte[] { (byte)HostMsgID.getInfo }.Concat(ver).Concat(name).ToArray(),
-                0x54, TPv3.DeviceType.Host, new PhysicalAddress(MAC));
-            h.ParseData(new byte[] { 0x54, (byte)TPv3.DeviceType.Host }.Concat(MAC).Concat(new byte[] { (byte)HostMsgID.getData })
-                .Concat(Rec(ParamID.RawData, 0)).Concat(Rec(ParamID.Nodes, 79, 2))
-                .Concat(Rec(ParamID.NodeData, 0, (byte)TPv3.Message_ID.Response, 79, 0))
-                .Concat(Rec(ParamID.NodeData, 0, (byte)TPv3.Message_ID.Data, 2, 2, 0, 0xB8, 1, 0x08, 2, 0x58, 2, 0, 3, 1, 0, 0, 0, 0))
-                .Concat(Rec(ParamID.NodeData, 0, (byte)TPv3.Message_ID.ClearLine)).ToArray());
+            Host h = Listed(MAC, ver, name);
+            h.ParseData(Answer(MAC, HostMsgID.getData, Rec(ParamID.RawData, 0), Rec(ParamID.Nodes, 79, 2),
+                Rec(ParamID.NodeData, 0, (byte)TPv3.Message_ID.Response, 79, 0),
+                Rec(ParamID.NodeData, 0, (byte)TPv3.Message_ID.Data, 2, 2, 0, 0xB8, 1, 0x08, 2, 0x58, 2, 0, 3, 1, 0, 0, 0, 0),
+                Rec(ParamID.NodeData, 0, (byte)TPv3.Message_ID.ClearLine)));
             return h;
         }
 
@@ -77,8 +69,8 @@ namespace DeviceManager.Tests
                 string s;
                 Assert.Equal("Stop", stop.Text);
                 Assert.Equal(2, sent.Count);
-                Assert.Equal(Head(HostMsgID.rdr).Concat(TPv3.Msg.Command(4, 2, out s)), sent[0]);
-                Assert.Equal(Head(HostMsgID.rdr).Concat(TPv3.Msg.ClearLine(out s)), sent[1]);
+                Assert.Equal(Request(MAC, HostMsgID.rdr).Concat(TPv3.Msg.Command(4, 2, out s)), sent[0]);
+                Assert.Equal(Request(MAC, HostMsgID.rdr).Concat(TPv3.Msg.ClearLine(out s)), sent[1]);
             }
         }
 
@@ -98,7 +90,7 @@ namespace DeviceManager.Tests
                 Assert.Equal(new ushort[] { 450, 500 }, new[] { f.dev.Par[0].Min, f.dev.Par[0].Max });
 
                 h.SendMsg(f.dev, 0);
-                Assert.Equal(Head(HostMsgID.setDev).Concat(Rec(ParamID.NodeData, 0, (byte)TPv3.Message_ID.SetData, 2, 2, 0,
+                Assert.Equal(Request(MAC, HostMsgID.setDev).Concat(Rec(ParamID.NodeData, 0, (byte)TPv3.Message_ID.SetData, 2, 2, 0,
                     0xC2, 1, 0xF4, 1, 0x58, 2, 0, 3, 1, 0, 0, 0, 0)), sent.Single());
             }
         }

@@ -3,34 +3,27 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net.NetworkInformation;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using ZalveFen;
+using static DeviceManager.Tests.Wire;
 
 namespace DeviceManager.Tests
 {
     /// <summary>
-    /// The loader writes of -l, -lu and the host update, with no loader on the line (no UDP client).
+    /// The loader writes of -l and -lu with no loader on the line (no UDP client), and the host
+    /// update's switch to its loader.
     /// </summary>
     public class FirmwareWriteTests
     {
         private static readonly byte[] MAC = { 0x02, 0x00, 0x4D, 0x00, 0x00, 0x02 };
 
-        // A loader found by FormDevices: the MSG_VER answer [54 FF][MAC][MSG_VER][index][AppInfo][key]
+        // A loader found by FormDevices, with no UDP client
         private static FormLoader NewFormLoader()
         {
-            byte[] answer = new byte[] { 0x54, 0xFF }.Concat(MAC).Concat(new byte[] { 0, 0, 0, (byte)'L', (byte)'D', 2, 2, 0, 0, 0x3C, 0x30 })
-                .Concat(MAC).Concat(new byte[] { 0xFF, 0xFF }).ToArray();
-            FormDevices.LdrObj o = new FormDevices.LdrObj { ucl = new List<UdpClient>(), ldr = new Loader(answer) };
+            FormDevices.LdrObj o = new FormDevices.LdrObj { ucl = new List<UdpClient>(), ldr = new Loader(LoaderVer(MAC)) };
             return new FormLoader(CultureInfo.CurrentUICulture, o, null);
-        }
-
-        private static object Field(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
 
         private static void Open(Control c)
@@ -60,14 +53,14 @@ namespace DeviceManager.Tests
             {
                 using (FormLoader fl = NewFormLoader())
                 {
-                    ((OpenFileDialog)Field(fl, "openFileDialog1")).FileName = path;
+                    StartTests.Field<OpenFileDialog>(fl, "openFileDialog1").FileName = path;
                     // Open in the file dialog once it is up
                     Timer t = new Timer { Interval = 1000 };
                     t.Tick += (s, e) => { t.Stop(); Open(Application.OpenForms.Cast<Control>().Last()); };
                     t.Start();
-                    fl.GetType().GetMethod("label1_DoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(fl, new object[] { fl, EventArgs.Empty });
+                    Call(fl, "label1_DoubleClick", fl, EventArgs.Empty);
 
-                    Assert.Equal(File.ReadAllBytes(path), ((byte[])Field(fl, "dataToSend")).Take(300));
+                    Assert.Equal(File.ReadAllBytes(path), StartTests.Field<byte[]>(fl, "dataToSend").Take(300));
                 }
             }
             finally
@@ -88,7 +81,7 @@ namespace DeviceManager.Tests
                 using (FormLoader fl = NewFormLoader())
                 {
                     fl.Show();
-                    Assert.Equal(File.ReadAllBytes(path), ((byte[])Field(fl, "dataToSend")).Take(300));
+                    Assert.Equal(File.ReadAllBytes(path), StartTests.Field<byte[]>(fl, "dataToSend").Take(300));
                 }
             }
             finally
@@ -100,23 +93,35 @@ namespace DeviceManager.Tests
         }
 
         [Fact]
-        public void JmpLdrCarriesHostKey()
+        public void UpdateSwitchesHostToLoaderWithItsKey()
         {
             TPv3.Init();
-            byte[] ver = { (byte)HostMsgID.getInfo, (byte)ParamID.Ver, 8, (byte)'H', (byte)'C', 2, 4, 1, 0, 0x3C, 0x2E };
-            Host h = Host.ParseInfo(ver, 0x54, TPv3.DeviceType.Host, new PhysicalAddress(MAC));
-            h.ParseData(new byte[] { 0x54, (byte)TPv3.DeviceType.Host }.Concat(MAC)
-                .Concat(new byte[] { (byte)HostMsgID.getData, (byte)ParamID.DateTime, 6, 24, 5, 17, 12, 30, 0 }).ToArray());
-            byte[] sent = null;
-            h.SendData += (s, e) => sent = e.Data;
+            Host h = Listed(MAC, Rec(ParamID.Ver, (byte)'H', (byte)'C', 2, 4, 1, 0, 0x3C, 0x2E));
+            List<byte[]> sent = new List<byte[]>();
+            h.SendData += (s, e) => sent.Add(e.Data);
+            using (FormMain f = new FormMain())
+            {
+                Call(f, "StartHost", new FormDevices.SelObj { host = h, ucl = new List<UdpClient>() });
+                h.ParseData(Answer(MAC, HostMsgID.getData, Rec(ParamID.DateTime, 24, 5, 17, 12, 30, 0)));
+                // The host's loader answers the loader search as FormMain's listener hands it on
+                System.Threading.Thread loader = new System.Threading.Thread(() =>
+                {
+                    for (int i = 0; i < 100 && !(FormMain.connState != null && FormMain.connState.Parse != null && FormMain.connState.Parse.Target is FormDevices); i++)
+                        System.Threading.Thread.Sleep(50);
+                    FormMain.connState.Parse(LoaderVer(MAC));
+                });
+                loader.Start();
 
-            // as FormMain.SwitchToLoader sends it
-            h.SendMsg(HostMsgID.jmpLdr, Loader.GetLoaderKey(h.Key2()));
+                FormDevices.LdrObj o = (FormDevices.LdrObj)Call(f, "SwitchToLoader", h);
 
-            Assert.Equal(new byte[] { 0x54, 0x01 }.Concat(MAC).Concat(new byte[] { (byte)HostMsgID.jmpLdr }), sent.Take(9));
-            byte[] k = sent.Skip(9).ToArray();
-            Assert.Equal(44, k.Length);
-            Assert.Equal(MAC.Concat(new byte[] { 24, 5, 17, 12, 30, 0 }), Enumerable.Range(0, 12).Select(i => (byte)(k[i] + k[28 + i] - k[16 + i])));
+                loader.Join();
+                Assert.Equal(MAC, o.ldr.Mac.GetAddressBytes());
+                byte[] jmp = sent.Last();
+                Assert.Equal(Request(MAC, HostMsgID.jmpLdr), jmp.Take(9));
+                byte[] k = jmp.Skip(9).ToArray();
+                Assert.Equal(44, k.Length);
+                Assert.Equal(MAC.Concat(new byte[] { 24, 5, 17, 12, 30, 0 }), Enumerable.Range(0, 12).Select(i => (byte)(k[i] + k[28 + i] - k[16 + i])));
+            }
         }
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Net.NetworkInformation;
 using System.Text;
 using System.Windows.Forms;
 using DeviceManager;
@@ -15,17 +14,14 @@ namespace DeviceManager.Tests
     {
         private static readonly byte[] MAC = { 0x00, 0x11, 0x22, 0x33, 0x44, 0x66 };
 
-        // A host that answered getInfo and then getData with its settings (PROTOCOL.md)
+        // A host that answered getInfo and then getData with its settings (Host.cs)
         private static Host Connected()
         {
             byte[] ver = Rec(ParamID.Ver, (byte)'H', (byte)'C', 0, 1, 0, 0, 1, 0);
             byte[] name = Rec(ParamID.TxName, Encoding.GetEncoding(1251).GetBytes("Tower"));
-            Host h = Host.ParseInfo(new byte[] { (byte)HostMsgID.getInfo }.Concat(ver).Concat(name).ToArray(),
-                0x54, TPv3.DeviceType.Host, new PhysicalAddress(MAC));
-            h.ParseData(new byte[] { 0x54, (byte)TPv3.DeviceType.Host }.Concat(MAC).Concat(new byte[] { (byte)HostMsgID.getData })
-                .Concat(ver).Concat(name).Concat(Rec(ParamID.IPaddress, 10, 0, 0, 7)).Concat(Rec(ParamID.UDP_Port, 0xFE, 0xFF))
-                .Concat(Rec(ParamID.DateTime, 24, 5, 17, 12, 30, 0)).Concat(Rec(ParamID.AddPar, (byte)ParamID.DnsAddr))
-                .Concat(Rec(ParamID.DnsAddr, 10, 0, 0, 1)).ToArray());
+            Host h = Listed(MAC, ver, name);
+            h.ParseData(Answer(MAC, HostMsgID.getData, ver, name, Rec(ParamID.IPaddress, 10, 0, 0, 7), Rec(ParamID.UDP_Port, 0xFE, 0xFF),
+                Rec(ParamID.DateTime, 24, 5, 17, 12, 30, 0), Rec(ParamID.AddPar, (byte)ParamID.DnsAddr), Rec(ParamID.DnsAddr, 10, 0, 0, 1)));
             return h;
         }
 
@@ -56,7 +52,7 @@ namespace DeviceManager.Tests
                 Assert.Null(f.SaveData());
             }
             byte[] d = Assert.Single(sent);
-            Assert.Equal(new byte[] { 0x54, 0x01 }.Concat(MAC).Concat(new byte[] { (byte)HostMsgID.setData }), d.Take(9));
+            Assert.Equal(Request(MAC, HostMsgID.setData), d.Take(9));
             Dictionary<ParamID, byte[]> r = Records(d);
             Assert.Equal("Mast", Encoding.GetEncoding(1251).GetString(r[ParamID.TxName]));
             Assert.Equal(new byte[] { 0xD2, 0x04 }, r[ParamID.UDP_Port]);

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -43,10 +42,10 @@ namespace DeviceManager.Tests
         {
             byte[] hdr = { (byte)'L', (byte)'D', (byte)Loader.CPU_TYPE.ATMega128, 1, 0, 0, 0, 0 };
             using (FormFirmware f = new FormFirmware(new Loader.AppInfo(hdr)))
-                Assert.Equal(0, List(f).Items.Count);
+                Assert.Empty(List(f).Items);
             hdr[2] = (byte)Loader.CPU_TYPE.AT91SAM7X;
             using (FormFirmware f = new FormFirmware(new Loader.AppInfo(hdr)))
-                Assert.Equal(FormMain.appArray.Count(h => h.Info.Cpu == Loader.CPU_TYPE.AT91SAM7X), List(f).Items.Count);
+                Assert.Equal(22, List(f).Items.Count); // every built-in image is for the AT91SAM7X
         }
     }
 }

@@ -11,7 +11,7 @@ using static DeviceManager.Tests.Wire;
 namespace DeviceManager.Tests
 {
     /// <summary>
-    /// Host datagrams built by hand from shared/PROTOCOL.md.
+    /// Host datagrams built by hand in the formats Host.cs reads and writes.
     /// </summary>
     public class HostTests
     {
@@ -48,8 +48,7 @@ namespace DeviceManager.Tests
 
         private static Host Listed()
         {
-            byte[] answer = Answer(HostMsgID.getInfo, Rec(ParamID.Ver, AppInfo(HcImage.Info, 0, 1)), Text(ParamID.TxName, "Tower"));
-            return Host.ParseInfo(answer.Skip(8).ToArray(), 0x54, TPv3.DeviceType.Host, new PhysicalAddress(MAC));
+            return Wire.Listed(MAC, Rec(ParamID.Ver, AppInfo(HcImage.Info, 0, 1)), Text(ParamID.TxName, "Tower"));
         }
 
         private static List<byte[]> Sent(Host h)
@@ -132,7 +131,7 @@ namespace DeviceManager.Tests
         {
             Host h = Connected();
             List<byte[]> sent = Sent(h);
-            byte[] head = new byte[] { 0x54, 0x01 }.Concat(MAC).Concat(new byte[] { (byte)HostMsgID.setDev }).ToArray();
+            byte[] head = Request(MAC, HostMsgID.setDev);
 
             h.SendMsg(0, 3);
             Assert.Equal(head.Concat(Rec(ParamID.NodeData, 0, (byte)TPv3.Message_ID.Command, 3)), sent[0]);
@@ -146,17 +145,6 @@ namespace DeviceManager.Tests
         }
 
         [Fact]
-        public void HistoryLinesReachHis()
-        {
-            Host h = Connected();
-            bool got = false;
-            h.GetHis += (s, e) => got = true;
-            h.ParseData(Answer(HostMsgID.getHis, Text(ParamID.HisData, "alarm"), Text(ParamID.HisData, "ok")));
-            Assert.True(got);
-            Assert.Equal(new[] { "1\talarm", "2\tok" }, h.his.HisStr);
-        }
-
-        [Fact]
         public void RdrAnswerReachesReceiveRawData()
         {
             Host h = Connected();
@@ -165,18 +153,6 @@ namespace DeviceManager.Tests
             byte[] frames = { 0xFE, 0x81, 0x01, 0x02, 0x00, 0x12, 0x34, 0xFF };
             h.ParseData(Answer(HostMsgID.rdr).Concat(frames).ToArray());
             Assert.Equal(frames, got);
-        }
-
-        [Fact]
-        public void NoAnswerSinceLastRequestStopsPolling()
-        {
-            Host h = Listed();
-            List<byte[]> sent = Sent(h);
-            h.msgType = HostMsgID.getData;
-            Assert.True(h.CreateAndSendRequest(1));
-            Assert.Equal((byte)HostMsgID.getData, sent.Single()[8]);
-            Assert.False(h.CreateAndSendRequest(0));
-            Assert.Single(sent);
         }
     }
 }

@@ -16,8 +16,8 @@ using static DeviceManager.Tests.Wire;
 namespace DeviceManager.Tests
 {
     /// <summary>
-    /// Issue 7, jobs 2, 3, 5 and 7: the device list, host monitoring, history and the alarm
-    /// report, driven through the forms' own handlers with host answers built from PROTOCOL.md.
+    /// The device list, host and serial-port monitoring, history and the alarm report, driven
+    /// through the forms' own handlers with host answers in the formats Host.cs reads.
     /// </summary>
     public class MonitoringTests
     {
@@ -125,6 +125,49 @@ namespace DeviceManager.Tests
                 Call(f, "SendUdpMsg");
                 Assert.Empty(tree.Nodes);
                 Assert.Equal((byte)HostMsgID.getDev, sent.Last()[8]);
+            }
+        }
+
+        // Pumps the form's messages until done holds, for up to 20 s
+        private static void WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 200 && !done(); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                Application.DoEvents();
+            }
+        }
+
+        [Fact]
+        public void SerialPortDevicesAppearInTreeWithTheirValues()
+        {
+            // tests/run.sh links the stand-in's RS-485 bus here, with stubs/modemshim.c preloaded
+            string port = Environment.GetEnvironmentVariable("DM_TTY");
+            Assert.True(File.Exists(port), "no serial line at DM_TTY: run the tests through tests/run.sh");
+            using (FormMain f = new FormMain())
+            {
+                f.Show();
+                Call(f, "StartRS485", port);
+                try
+                {
+                    TreeView tree = StartTests.Field<TreeView>(f, "treeView1");
+                    Func<TPv3.Device[]> devs = () => tree.Nodes[0].Nodes.Cast<TPv3.Device>().ToArray();
+                    WaitFor(() => devs().Length == 3 && devs().All(d => d.Par != null && d.Par.Any(p => p.Val != 0)));
+                    Assert.Equal(new byte[] { 2, 3, 4 }, devs().Select(d => d.Lan).OrderBy(l => l));
+                    Assert.All(devs(), d => Assert.Contains(d.Par, p => p.Val != 0));
+
+                    tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                    Application.DoEvents();
+                    TPv3.Device dev = devs()[0];
+                    DataGridView grid = StartTests.Field<DataGridView>(f, "dataGridView1");
+                    Assert.Equal(dev.Par.Length, grid.Rows.Count);
+                    WaitFor(() => (string)grid.Rows[0].Cells[1].Value == dev.Par[0].ValueStr);
+                    Assert.Equal(dev.Par[0].ValueStr, grid.Rows[0].Cells[1].Value);
+                }
+                finally
+                {
+                    Call(f, "ClearForm");
+                }
             }
         }
 

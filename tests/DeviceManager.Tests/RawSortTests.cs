@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
@@ -14,8 +13,8 @@ using static DeviceManager.Tests.Wire;
 namespace DeviceManager.Tests
 {
     /// <summary>
-    /// FormMain connected to a host as FormDevices hands it over, the host's answers built from
-    /// shared/PROTOCOL.md: raw mode from the root node's menu, and the grid sorted by unit.
+    /// FormMain connected to a host as FormDevices hands it over, the host's answers in the
+    /// formats Host.cs reads: raw mode from the root node's menu, and the grid sorted by unit.
     /// </summary>
     public class RawSortTests
     {
@@ -30,9 +29,8 @@ namespace DeviceManager.Tests
         // Listed, then connected through StartHost; the getData answer adds the records given
         private static Host Start(FormMain f, List<byte[]> sent, params byte[][] records)
         {
-            byte[] info = Rec(ParamID.Ver, Encoding.ASCII.GetBytes("HC").Concat(new byte[] { 0, 1, 0, 1, 1, 0 }).ToArray())
-                .Concat(Rec(ParamID.TxName, Encoding.ASCII.GetBytes("Tower"))).ToArray();
-            Host h = Host.ParseInfo(new byte[] { (byte)HostMsgID.getInfo }.Concat(info).ToArray(), 0x54, TPv3.DeviceType.Host, new PhysicalAddress(MAC));
+            Host h = Listed(MAC, Rec(ParamID.Ver, Encoding.ASCII.GetBytes("HC").Concat(new byte[] { 0, 1, 0, 1, 1, 0 }).ToArray()),
+                Rec(ParamID.TxName, Encoding.ASCII.GetBytes("Tower")));
             h.SendData += (s, e) => sent.Add(e.Data);
             Call(f, "StartHost", new FormDevices.SelObj { host = h, ucl = new List<UdpClient>() });
             h.ParseData(Answer(HostMsgID.getData, new[] { Rec(ParamID.DateTime, 24, 5, 17, 12, 30, 0) }.Concat(records).ToArray()));

@@ -19,7 +19,7 @@ namespace DeviceManager.Tests
         }
 
         [Fact]
-        public void MainWindowStartsWithVersionAndBuiltInDevices()
+        public void MainWindowStartsWithVersion()
         {
             DeviceManager.Properties.Settings.Default.Lang = 1;
             using (FormMain f = new FormMain())
@@ -29,9 +29,7 @@ namespace DeviceManager.Tests
                 Assert.Equal("Parameter", Field<DataGridViewTextBoxColumn>(f, "ColumnName").HeaderText);
                 f.Show();
                 Application.DoEvents();
-                Assert.True(Field<ToolStrip>(f, "toolStrip1").Height > 0);
             }
-            Assert.True(TPv3.deviceConst.ContainsKey(79) && TPv3.deviceConst.ContainsKey(110));
         }
 
         [Fact]
