@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
@@ -41,11 +40,9 @@ namespace DeviceManager.Tests
             return Node(TPv3.Message_ID.Data, new byte[] { 2, 1, i, (byte)(text.Length + 1) }.Concat(Encoding.ASCII.GetBytes(text)).ToArray());
         }
 
-        private static byte[] Info()
-        {
-            return Answer(HostMsgID.getInfo, Rec(ParamID.Ver, (byte)'H', (byte)'C', 0, 1, 0, 0, 1, 0),
-                Rec(ParamID.TxName, Encoding.ASCII.GetBytes("Tower")));
-        }
+        // getInfo's records: Ver and TxName
+        private static readonly byte[][] INFO = { Rec(ParamID.Ver, (byte)'H', (byte)'C', 0, 1, 0, 0, 1, 0),
+            Rec(ParamID.TxName, Encoding.ASCII.GetBytes("Tower")) };
 
         // getDev: the node's readings, the first parameter with the given alarm byte
         private static byte[] Values(byte alarm)
@@ -63,7 +60,7 @@ namespace DeviceManager.Tests
             FormMain f = new FormMain();
             f.Show();
             FormDevices.SelObj so = new FormDevices.SelObj();
-            so.host = Host.ParseInfo(Info().Skip(8).ToArray(), 0x54, TPv3.DeviceType.Host, new PhysicalAddress(MAC));
+            so.host = Wire.Listed(MAC, INFO);
             so.ucl = new List<UdpClient>();
             so.host.SendData += (s, e) => sent.Add(e.Data);
             Call(f, "StartHost", so);
@@ -77,7 +74,7 @@ namespace DeviceManager.Tests
         {
             FormDevices f = new FormDevices(CultureInfo.CreateSpecificCulture("en-EN"), false);
             f.Show();
-            Call(f, "ParseMsg", Info());
+            Call(f, "ParseMsg", Answer(HostMsgID.getInfo, INFO));
             // The serial ports follow a second later; the buttons come back after them
             Button select = StartTests.Field<Button>(f, "buttonSelect");
             for (int i = 0; i < 50 && !select.Enabled; i++)
