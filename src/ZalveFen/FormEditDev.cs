@@ -263,7 +263,7 @@ namespace ZalveFen
                                 dataGridViewEditPar["ColumnScale", e.RowIndex].Value = par.ScaleStr;
                                 dataGridViewEditPar["ColumnMaxValue", e.RowIndex].Value = par.MaxStr;
                                 dataGridViewEditPar["ColumnMinValue", e.RowIndex].Value = par.MinStr;
-                                dataGridViewEditPar["ColumnFormat", e.RowIndex].Value = par.MinStr;
+                                dataGridViewEditPar["ColumnFormat", e.RowIndex].Value = par.FormatStr;
                             }
                         }
                         else {

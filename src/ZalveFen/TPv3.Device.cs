@@ -78,7 +78,7 @@ namespace ZalveFen
                     }
                     else
                     {
-                        Text = String.Format("{0:G}({1:D})", type.name, lan);
+                        Text = String.Format("{0:G}({1:D})", Type.name, lan);
                     }
                 }
             }
@@ -118,7 +118,7 @@ namespace ZalveFen
                     warn.Clear();
                     if (evt != null)
                     {
-                        warn.AddRange(from eb in evt from s in eb select s.Descr);
+                        warn.AddRange(from eb in evt where eb != null from s in eb select s.Descr);
                     }
                     return warn.ToArray();
                 }
@@ -174,7 +174,7 @@ namespace ZalveFen
                 get
                 {
                     // Cmd and CmdNr are parallel: entry i of one pairs with entry i of the other.
-                    return(from d in cmd select d.name).ToArray();
+                    return(from d in cmd ?? new DeviceJson.NameValue[0] select d.name).ToArray();
                 }
             }
 
@@ -182,7 +182,7 @@ namespace ZalveFen
             {
                 get
                 {
-                    return (from d in cmd select d.value).ToArray();
+                    return (from d in cmd ?? new DeviceJson.NameValue[0] select d.value).ToArray();
                 }
             }
 
@@ -701,11 +701,16 @@ namespace ZalveFen
             private void ExEvtsToExEvtArray(byte[] data)
             {
                 // Applied only when the byte count equals the number of external groups
-                // (evt.Length - 1); a mismatch is ignored. Byte i drives group i + 1.
+                // (evt.Length - 1); a mismatch is ignored. Byte i drives group i + 1; an empty
+                // (null) group is skipped.
                 if (evt != null && evt.Length > 1 && evt.Length - 1 == data.Length)
                 {
                     for (int i = 0; i < data.Length; i++)
                     {
+                        if (evt[i + 1] == null)
+                        {
+                            continue;
+                        }
                         foreach (Event exEvt in evt[i + 1])
                         {
                             exEvt.Val = (data[i] & exEvt.Mask) > 0;

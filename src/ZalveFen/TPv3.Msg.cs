@@ -355,9 +355,11 @@ namespace ZalveFen
                                 switch (id)
                                 {
                                     case Message_ID.Data:
-                                        // Rebuilds the two-level id from payload bytes 1 and 2 for
-                                        // display; byte 0 is not read.
-                                        Data_ID dataID = new Data_ID(DevData[1], DevData[2]);
+                                        // Rebuilds the id for display from payload byte 0, its
+                                        // kind, and the index bytes that kind holds; a payload too
+                                        // short for them shows as all data.
+                                        Data_ID dataID = DevData.Length > 2 && DevData[0] == 0x02 ? new Data_ID(DevData[1], DevData[2])
+                                            : DevData.Length > 1 && DevData[0] == 0x01 ? new Data_ID(DevData[1]) : new Data_ID();
                                         str += dataID.IdStr;
                                         break;
 

@@ -169,6 +169,28 @@ namespace DeviceManager.Tests
         }
 
         [Fact]
+        public void EmptyEventGroupsAndNoTypeLeaveStatusWarningsAndNameReadable()
+        {
+            // No alarms and an empty first status group: both stay null in the device
+            TPv3.deviceConst[DEV_TYPE].evt = new[] { new TPv3.DeviceJson.NameFlTrValue[0], new TPv3.DeviceJson.NameFlTrValue[0],
+                new[] { new TPv3.DeviceJson.NameFlTrValue("Door", "Closed", "Open", 1) } };
+            try
+            {
+                TPv3.Device dev = new TPv3.Device(0, 2, DEV_TYPE);
+                Assert.True(dev.ParseMsg(0x81, new byte[] { 0, 2, 0, 1 }, TPv3.Message_ID.VarData));
+                Assert.Equal(new[] { "Door, Open" }, dev.Warnings);
+                // A device reset to no type takes a new LAN under the Unknown name
+                dev.ParseMsg(0x81, new byte[0], TPv3.Message_ID.Error);
+                dev.Lan = 3;
+                Assert.Equal(ResourceStrings.DevTypeUnknown + "(3)", dev.Text);
+            }
+            finally
+            {
+                TPv3.Init();
+            }
+        }
+
+        [Fact]
         public void HistoryIsReadAndCleared()
         {
             List<byte[]> sent = new List<byte[]>();

@@ -84,6 +84,20 @@ namespace DeviceManager.Tests
         }
 
         [Fact]
+        public void RawDataFramesAreLoggedWithTheIdTheirKindHolds()
+        {
+            using (FormMain f = new FormMain())
+            {
+                Host h = Start(f, new List<byte[]>(), Rec(ParamID.RawData, 0));
+                Call(f, "rawModeToolStripMenuItem_Click", null, EventArgs.Empty);
+                h.ParseData(Answer(HostMsgID.rdr).Concat(Frame(2, TPv3.Message_ID.Data, 0)).Concat(Frame(2, TPv3.Message_ID.Data, 1, 5, 0x10)).ToArray());
+                string log = StartTests.Field<TextBox>(f, "textBoxMsgInfo").Text;
+                Assert.Contains("Data(all data)", log);
+                Assert.Contains("Data(data[5])", log);
+            }
+        }
+
+        [Fact]
         public void HeaderDoubleClickSortsByUnitAndValuesKeepTheirRows()
         {
             // PA500 UHF (79): three attributes; Supply voltage V, Current A, Temperature °C, four powers W
