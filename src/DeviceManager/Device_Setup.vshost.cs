@@ -629,7 +629,7 @@ namespace DeviceManager
                 {
                     for (int i = 1; i < args.Length; i++)
                     {
-                        if (args[i].Substring(0, 2) == "-e")
+                        if (args[i].IndexOf("-e") == 0)
                         {
                             editArg = args[i];
                         }
@@ -759,7 +759,10 @@ namespace DeviceManager
         private VoidCallVoid reqCall;
         private VoidCallVoid sendRawDataHandeler;
         private readonly DataGridViewCellStyle valueStyle;
-        private Queue<RawMsgToSend> serialTxBuff;
+        /// <summary>
+        /// Filled on the UI thread and drained by the serial thread, each under a lock on the queue.
+        /// </summary>
+        private Queue<RawMsgToSend> serialTxBuff = new Queue<RawMsgToSend>();
         private ZalveFen.TPv3.Msg mf;
         private DevCtr[] deviceArray;
         private DataGridViewRowCollection devParList;
@@ -845,9 +848,13 @@ namespace DeviceManager
                     else
                     {
                         // The queue is emptied once it holds more than 500 datagrams, so a backlog
-                        // is dropped rather than growing without limit.
-                        if (udpInQueue.Count > 500) udpInQueue.Clear();
-                        udpInQueue.Enqueue(receiveBytes);
+                        // is dropped rather than growing without limit. timerUdpIn_Tick takes
+                        // from it under the same lock.
+                        lock (udpInQueue)
+                        {
+                            if (udpInQueue.Count > 500) udpInQueue.Clear();
+                            udpInQueue.Enqueue(receiveBytes);
+                        }
                     }
             }
             catch { }
@@ -1277,11 +1284,11 @@ namespace DeviceManager
                     string s;
                     r.rawData = ZalveFen.TPv3.Msg.Command(currDev.Lan, Convert.ToByte(btn.TabIndex), out s);
                     r.textMsg = s;
-                    serialTxBuff.Enqueue(r);
+                    lock (serialTxBuff) serialTxBuff.Enqueue(r);
                     r = new RawMsgToSend();
                     r.rawData = ZalveFen.TPv3.Msg.ClearLine(out s);
                     r.textMsg = s;
-                    serialTxBuff.Enqueue(r);
+                    lock (serialTxBuff) serialTxBuff.Enqueue(r);
                     panelBtn.Enabled = false;
                     if (sendRawDataHandeler != null) sendRawDataHandeler();
                 }
@@ -1430,16 +1437,19 @@ namespace DeviceManager
                                     // Set while edited settings are being written, and spaces the
                                     // frames 200 ms apart.
                                     if (serialSendPause) System.Threading.Thread.Sleep(200);
-                                    RawMsgToSend rm = serialTxBuff.Dequeue();
+                                    RawMsgToSend rm;
+                                    lock (serialTxBuff) rm = serialTxBuff.Count > 0 ? serialTxBuff.Dequeue() : null;
+                                    if (rm == null) break;
                                     TextToInfoTextBox("out - "+rm.textMsg, true);
                                     serialPort1.Write(rm.rawData.ToArray(), 0, rm.rawData.Count);
                                 }
                             }
                             System.Threading.Thread.Sleep(5);
                             serialPort1.RtsEnable = true;
-                            // Reset only after the whole queue has gone out. SerialEnableSend sets
-                            // it again for the next batch.
-                            serialSend = false;
+                            // Reset only once the whole queue has gone out, so frames queued while
+                            // the last one was written go out on the next pass. SerialEnableSend
+                            // sets it again for the next batch.
+                            lock (serialTxBuff) serialSend = serialTxBuff.Count > 0;
                         }
                         if (serialPort1.BytesToRead > 0)
                         {
@@ -2002,7 +2012,7 @@ namespace DeviceManager
                 RefreshDevForm(currDev);
                 serialSendPause = false;
             }
-            CreateReq();
+            lock (serialTxBuff) CreateReq();
             if (sendRawDataHandeler != null) sendRawDataHandeler();
         }
 
@@ -2557,7 +2567,7 @@ namespace DeviceManager
                 {
                     if(currHost==null||currHost.RawData!=null&&currHost.RawData.Enabled==true)
                     {
-                         SetDataToDev(fm.dev);
+                         lock (serialTxBuff) SetDataToDev(fm.dev);
                     }
                     else
                     {
@@ -2762,6 +2772,7 @@ namespace DeviceManager
                         {
                             Properties.Settings.Default.Lang = 0;
                             this.Update();
+                            Properties.Settings.Default.Save();
                             Application.Restart();
                         }
                     } break;
@@ -2770,6 +2781,7 @@ namespace DeviceManager
                         if(Properties.Settings.Default.Lang!=2)
                         {
                             Properties.Settings.Default.Lang = 2;
+                            Properties.Settings.Default.Save();
                             Application.Restart();
                         }
                     } break;
@@ -2778,6 +2790,7 @@ namespace DeviceManager
                         if(Properties.Settings.Default.Lang!=1)
                         {
                             Properties.Settings.Default.Lang = 1;
+                            Properties.Settings.Default.Save();
                             Application.Restart();
                         }
                     }break;
@@ -3015,7 +3028,11 @@ namespace DeviceManager
         private void timerUdpIn_Tick(object sender, EventArgs e)
         {
             while (udpInQueue.Count > 0)
-                ParseMsg(udpInQueue.Dequeue());
+            {
+                byte[] data;
+                lock (udpInQueue) data = udpInQueue.Count > 0 ? udpInQueue.Dequeue() : null;
+                ParseMsg(data);
+            }
         }
 
         public class RawMsgToSend

@@ -271,26 +271,38 @@ namespace DeviceManager
 
         private void AddSerialConnnection()
         {
-            if (!loader)
+            try
             {
-                // This gives network replies a second to arrive before the serial ports are
-                // appended and the buttons come back. Refresh, Select and Cancel stay disabled
-                // until PrStop(true) runs.
-                Thread.Sleep(1000);
-                List<string> comList = new List<string>(SerialPort.GetPortNames());
-                comList.Sort();
-                foreach (string s in comList)
+                if (!loader)
                 {
-                    // AddRow uses a synchronous Invoke, so the row exists before its port name is
-                    // added to objList.
-                    AddRow(s, ResourceStrings.UnknownHostStr);
-                    lock (objList)
+                    // This gives network replies a second to arrive before the serial ports are
+                    // appended and the buttons come back. Refresh, Select and Cancel stay disabled
+                    // until PrStop(true) runs.
+                    Thread.Sleep(1000);
+                    List<string> comList = new List<string>(SerialPort.GetPortNames());
+                    comList.Sort();
+                    foreach (string s in comList)
                     {
-                        objList.Add(s);
+                        // The row and its objList entry are added in one call on the UI thread, so
+                        // a network reply handled there cannot come between them.
+                        MethodInvoker add = delegate
+                        {
+                            AddRow(s, ResourceStrings.UnknownHostStr);
+                            lock (objList)
+                            {
+                                objList.Add(s);
+                            }
+                        };
+                        if (InvokeRequired) Invoke(add); else add();
                     }
                 }
+                PrStop(true);
             }
-            PrStop(true);
+            catch (InvalidOperationException)
+            {
+                // The form was closed or disposed during the scan (ObjectDisposedException is an
+                // InvalidOperationException): there is nothing left to fill.
+            }
         }
 
         private void PrStop(bool stop)

@@ -129,6 +129,7 @@ namespace DeviceManager
                             compl = true;
                             Close();
                         }
+                        return;
                     }
                     sentData.Index++;
                     progressBarLdr.PerformStep();
@@ -145,6 +146,7 @@ namespace DeviceManager
                             compl = true;
                             Close();
                         }
+                        return;
                     }
                     else if (sentData.Index == maxIndex)
                     {
@@ -168,10 +170,9 @@ namespace DeviceManager
                 MessageBox.Show(ex.Message);
                 errorCount++;
             }
-            finally
-            {
-                SendUdpMsg();
-            }
+            // The next message, or the same one again. The branches that start the next image or
+            // send the reset have sent it already and return before this.
+            SendUdpMsg();
         }
 
         private void label1_DoubleClick(object sender, EventArgs e)
@@ -180,6 +181,7 @@ namespace DeviceManager
                 return;
             if (FormMain.fsw != null)
                 FormMain.fsw.EnableRaisingEvents = false;
+            fname = Path.GetFileName(openFileDialog1.FileName);
             WriteFirmwareFile(openFileDialog1.FileName);
             if (FormMain.fsw == null)
                 return;
@@ -187,7 +189,6 @@ namespace DeviceManager
             FileInfo fi = new FileInfo(FormMain.fswPath);
             FormMain.fsw.Path = fi.DirectoryName;
             FormMain.fsw.Filter = fi.Name;
-            fname = fi.Name;
             FormMain.fsw.EnableRaisingEvents = true;
         }
 
@@ -197,8 +198,8 @@ namespace DeviceManager
             FileStream fs;
             if (path.IndexOf("ArmLoader") >= 0)
             {
-                fs = File.Open(path, FileMode.Open, FileAccess.ReadWrite);
-                fs.SetLength(LDR_LEN);
+                // The loader image is sent LDR_LEN bytes long; the file itself is only read.
+                fs = File.OpenRead(path);
                 msg = LdrMsg.MSG_LDR;
             }
             else
@@ -207,8 +208,8 @@ namespace DeviceManager
                 msg = LdrMsg.MSG_APP;
             }
 
-            byte[] data = new byte[fs.Length];
-            fs.Read(data, 0, (int)fs.Length);
+            byte[] data = new byte[msg == LdrMsg.MSG_LDR ? LDR_LEN : fs.Length];
+            fs.Read(data, 0, (int)Math.Min(fs.Length, data.Length));
             fs.Close();
             appToSend = new Queue<AppToSend>();
             appToSend.Enqueue(new AppToSend(data, fname, msg, 0x00));

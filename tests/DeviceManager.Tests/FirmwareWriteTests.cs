@@ -20,10 +20,10 @@ namespace DeviceManager.Tests
         private static readonly byte[] MAC = { 0x02, 0x00, 0x4D, 0x00, 0x00, 0x02 };
 
         // A loader found by FormDevices, with no UDP client
-        private static FormLoader NewFormLoader()
+        private static FormLoader NewFormLoader(Queue<FormLoader.AppToSend> ats = null)
         {
             FormDevices.LdrObj o = new FormDevices.LdrObj { ucl = new List<UdpClient>(), ldr = new Loader(LoaderVer(MAC)) };
-            return new FormLoader(CultureInfo.CurrentUICulture, o, null);
+            return new FormLoader(CultureInfo.CurrentUICulture, o, ats);
         }
 
         private static void Open(Control c)
@@ -36,9 +36,9 @@ namespace DeviceManager.Tests
             }
         }
 
-        private static string FirmwareFile()
+        private static string FirmwareFile(string name = "dm-fw-")
         {
-            string path = Path.Combine(Path.GetTempPath(), "dm-fw-" + Guid.NewGuid().ToString("N") + ".bin");
+            string path = Path.Combine(Path.GetTempPath(), name + Guid.NewGuid().ToString("N") + ".bin");
             File.WriteAllBytes(path, Enumerable.Range(0, 300).Select(i => (byte)i).ToArray());
             return path;
         }
@@ -70,10 +70,13 @@ namespace DeviceManager.Tests
             }
         }
 
-        [Fact]
-        public void LoaderOpenedForWatchedFileWritesIt()
+        // A file named for the ARM loader goes out as a loader image, LDR_LEN bytes long
+        [Theory]
+        [InlineData("dm-fw-")]
+        [InlineData("dm-ArmLoader-")]
+        public void LoaderOpenedForWatchedFileWritesItAndLeavesItAsItIs(string name)
         {
-            string path = FirmwareFile();
+            string path = FirmwareFile(name);
             FormMain.loadFromFile = FormMain.updateFile = true;
             FormMain.fswPath = path;
             try
@@ -82,6 +85,7 @@ namespace DeviceManager.Tests
                 {
                     fl.Show();
                     Assert.Equal(File.ReadAllBytes(path), StartTests.Field<byte[]>(fl, "dataToSend").Take(300));
+                    Assert.Equal(300, new FileInfo(path).Length);
                 }
             }
             finally
@@ -89,6 +93,24 @@ namespace DeviceManager.Tests
                 FormMain.loadFromFile = FormMain.updateFile = false;
                 FormMain.fswPath = null;
                 File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void SaveConfAnswerStartsNextImageAtItsFirstPage()
+        {
+            Queue<FormLoader.AppToSend> ats = new Queue<FormLoader.AppToSend>();
+            ats.Enqueue(new FormLoader.AppToSend(new byte[] { 1, 2, 3 }, "Settings", LdrMsg.MSG_SAVE_CONF, 0));
+            ats.Enqueue(new FormLoader.AppToSend(new byte[300], "App", LdrMsg.MSG_APP, 0));
+            using (FormLoader fl = NewFormLoader(ats))
+            {
+                fl.Show();
+                Loader sent = StartTests.Field<Loader>(fl, "sentData");
+                Assert.Equal(LdrMsg.MSG_SAVE_CONF, sent.MsgID);
+                Loader ack = new Loader { Mac = sent.Mac, MsgID = LdrMsg.MSG_SAVE_CONF, Index = 0, Data = new byte[] { 1 } };
+                Call(fl, "ParseMsg", ack.GetBytes());
+                Assert.Equal(LdrMsg.MSG_APP, sent.MsgID);
+                Assert.Equal(0, sent.Index);
             }
         }
 
