@@ -33,7 +33,7 @@ HOST_MAC = bytes.fromhex("02004d000001")
 BARE_MAC = bytes.fromhex("02004d000002")
 M32 = 0xFFFFFFFF
 
-# HostMsgID, ParamID, LdrMsg (HostProtocol3.cs) and TPv3.Message_ID (TPv3.h.cs)
+# HostMsgID, ParamID, LdrMsg (HostProtocol3.cs) and TPv3.Message_ID (TPv3.Enums.cs)
 NULL_MSG, GET_DATA, SET_DATA, GET_DEV, SET_DEV, GET_HIS, CLR_HIS, CLR_AL, RDR = 0, 1, 2, 6, 7, 8, 9, 10, 11
 JMP_LDR, GET_INFO = 0xFE, 0xFF
 P = {n: i for i, n in enumerate(
