@@ -128,7 +128,7 @@ namespace DeviceManager
                         ldr.Mac = new PhysicalAddress(new byte[] { 255, 255, 255, 255, 255, 255 });
                         ldr.MsgID = LdrMsg.MSG_VER;
                         byte[] bb = ldr.GetBytes();
-                        u.Send(bb, bb.Length, new IPEndPoint(IPAddress.Broadcast, 65534));
+                        u.Send(bb, bb.Length, new IPEndPoint(IPAddress.Broadcast, FormMain.UDPport));
                     }
                     else
                     {
@@ -139,7 +139,7 @@ namespace DeviceManager
                         foreach (byte b in Host.TP_VER)
                         {
                             bb[0] = b;
-                            u.Send(bb, bb.Length, new IPEndPoint(IPAddress.Broadcast, 65534));
+                            u.Send(bb, bb.Length, new IPEndPoint(IPAddress.Broadcast, FormMain.UDPport));
                         }
                     }
                 }

@@ -83,7 +83,7 @@ namespace DeviceManager
             {
                 try
                 {
-                    udp.Send(data, data.Length, new IPEndPoint(IPAddress.Broadcast, 65534));
+                    udp.Send(data, data.Length, new IPEndPoint(IPAddress.Broadcast, FormMain.UDPport));
                 }
                 catch { }
             }

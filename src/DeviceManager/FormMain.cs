@@ -1779,10 +1779,10 @@ namespace DeviceManager
             {
                 if (deviceArray[i] != null)
                 {
-                    // lifeTime counts polling rounds without progress and is set back to 3
-                    // whenever a reply moves the task on. A device that stops answering goes 3,
-                    // then 2 with the warning icon, then 1 with the warning icon, then 0, where it
-                    // is reset.
+                    // lifeTime counts polling rounds without progress and is set back to
+                    // MAX_LIFE_TIME whenever a reply moves the task on. A device that stops
+                    // answering goes 3, then 2 with the warning icon, then 1 with the warning
+                    // icon, then 0, where it is reset.
                     if (deviceArray[i].lifeTime > 0) deviceArray[i].lifeTime--;
                     // The task only advances for devices whose ClearLine flag is set. The flag is
                     // cleared for all devices at the end of this method, so a device that has not
@@ -1798,12 +1798,12 @@ namespace DeviceManager
                                 if (deviceArray[i].msgCode[ZalveFen.TPv3.Message_ID.Response])
                                 {
                                     deviceArray[i].Task = DevCtr.E_Task.T_GetAllData;
-                                    deviceArray[i].lifeTime = 3;
+                                    deviceArray[i].lifeTime = DevCtr.MAX_LIFE_TIME;
                                 }
                                 else
                                 {
                                     if (deviceArray[i].msgCode[ZalveFen.TPv3.Message_ID.VarValues] || deviceArray[i].msgCode[ZalveFen.TPv3.Message_ID.VarData])
-                                        deviceArray[i].lifeTime = 3;
+                                        deviceArray[i].lifeTime = DevCtr.MAX_LIFE_TIME;
                                     deviceArray[i].Task = DevCtr.E_Task.T_Scan;
                                 }
                                 break;
@@ -1811,7 +1811,7 @@ namespace DeviceManager
                                 if (deviceArray[i].msgCode[ZalveFen.TPv3.Message_ID.Response])
                                 {
                                     deviceArray[i].Task = DevCtr.E_Task.T_GetAllData;
-                                    deviceArray[i].lifeTime = 3;
+                                    deviceArray[i].lifeTime = DevCtr.MAX_LIFE_TIME;
                                 }
                                 break;
                             case DevCtr.E_Task.T_GetValues:
@@ -1820,7 +1820,7 @@ namespace DeviceManager
                                     if (deviceArray[i].msgCode[ZalveFen.TPv3.Message_ID.VarValues] || deviceArray[i].msgCode[ZalveFen.TPv3.Message_ID.VarData])
                                     {
                                         deviceArray[i].Task = DevCtr.E_Task.T_GetValues;
-                                        deviceArray[i].lifeTime = 3;
+                                        deviceArray[i].lifeTime = DevCtr.MAX_LIFE_TIME;
                                     }
                                     else
                                     {
@@ -1836,7 +1836,7 @@ namespace DeviceManager
                                 if (deviceArray[i].msgCode[ZalveFen.TPv3.Message_ID.Response] && deviceArray[i].msgCode[ZalveFen.TPv3.Message_ID.Data])
                                 {
                                     deviceArray[i].Task = DevCtr.E_Task.T_GetValues;
-                                    deviceArray[i].lifeTime = 3;
+                                    deviceArray[i].lifeTime = DevCtr.MAX_LIFE_TIME;
                                 }
                                 else
                                 {
@@ -1847,7 +1847,7 @@ namespace DeviceManager
                                 if (deviceArray[i].msgCode[ZalveFen.TPv3.Message_ID.Response] && deviceArray[i].msgCode[ZalveFen.TPv3.Message_ID.Data])
                                 {
                                     deviceArray[i].Task = DevCtr.E_Task.T_GetValues;
-                                    deviceArray[i].lifeTime = 3;
+                                    deviceArray[i].lifeTime = DevCtr.MAX_LIFE_TIME;
                                 }
                                 else
                                 {
@@ -1858,9 +1858,9 @@ namespace DeviceManager
                     }
                     if (deviceArray[i].lifeTime > 0)
                     {
-                        // A value of 3 means progress was made this round, so the warning icon
+                        // MAX_LIFE_TIME means progress was made this round, so the warning icon
                         // appears only on devices that have missed at least one round.
-                        if (deviceArray[i].lifeTime != 3)
+                        if (deviceArray[i].lifeTime != DevCtr.MAX_LIFE_TIME)
                         {
                             deviceArray[i].SelectedImageKey = deviceArray[i].ImageKey = "Warning";
                             currHost_NodeRenew(deviceArray[i], EventArgs.Empty);
@@ -2399,7 +2399,7 @@ namespace DeviceManager
                     DataGridViewRow row = new DataGridViewRow();
                     // Min and max cells start with two boxes, RfBlock first and alarm second, ■
                     // when on. For example, "[■ □] 10" has RfBlock on and the alarm off.
-                    row.CreateCells(dataGridView1, p.NameStr, p.ValueStr, "[" + (p.Settings.MinRfBlockOn ? "■" : "□") + " " + (p.Settings.MinAlarmOn ? "■" : "□") + "] " + p.MinStr, "[" + (p.Settings.MaxRfBlockOn ? "■" : "□") + " " + (p.Settings.MaxAlarmOn ? "■" : "□") + "] " + p.MaxStr, p.UnitStr);
+                    row.CreateCells(dataGridView1, p.NameStr, p.ValueStr, "[" + (p.Settings.MinRfBlockOn ? OnSym : OffSym) + " " + (p.Settings.MinAlarmOn ? OnSym : OffSym) + "] " + p.MinStr, "[" + (p.Settings.MaxRfBlockOn ? OnSym : OffSym) + " " + (p.Settings.MaxAlarmOn ? OnSym : OffSym) + "] " + p.MaxStr, p.UnitStr);
                     devParList.Add(row);
                     row.DefaultCellStyle.Font = cellFont;
                     row.DefaultCellStyle.SelectionForeColor= row.DefaultCellStyle.ForeColor = Color.Black;
@@ -2480,9 +2480,9 @@ namespace DeviceManager
                     for (int i = 0; i < devParList.Count; i++)
                     {
                         devParList[i].SetValues(new object[]{dev.Par[i].NameStr, dev.Par[i].ValueStr,
-                        "["+(dev.Par[i].Settings.MinRfBlockOn?"■":"□")+" "+(dev.Par[i].Settings.MinAlarmOn?"■":"□")+"] "+
+                        "["+(dev.Par[i].Settings.MinRfBlockOn?OnSym:OffSym)+" "+(dev.Par[i].Settings.MinAlarmOn?OnSym:OffSym)+"] "+
                         dev.Par[i].MinStr,
-                        "[" + (dev.Par[i].Settings.MaxRfBlockOn ? "■" : "□") + " " + (dev.Par[i].Settings.MaxAlarmOn ? "■" : "□") + "] " + 
+                        "[" + (dev.Par[i].Settings.MaxRfBlockOn ? OnSym : OffSym) + " " + (dev.Par[i].Settings.MaxAlarmOn ? OnSym : OffSym) + "] " + 
                         dev.Par[i].MaxStr,
                         dev.Par[i].UnitStr});
                         SetRowColor(devParList[i], dev.Par[i].IsAlarm);
@@ -2710,8 +2710,8 @@ namespace DeviceManager
                         FIRST_CELL_WIDTH,
                         p.NameStr,
                         CELL_WIDTH, p.ValueStr + " " + p.UnitStr,
-                        CELL_WIDTH, "[" + (p.Settings.MinRfBlockOn ? "■" : "□") + " " + (p.Settings.MinAlarmOn ? "■" : "□") + "] " + p.MinStr + " " + p.UnitStr,
-                        CELL_WIDTH, "[" + (p.Settings.MaxRfBlockOn ? "■" : "□") + " " + (p.Settings.MaxAlarmOn ? "■" : "□") + "] " + p.MaxStr + " " + p.UnitStr,
+                        CELL_WIDTH, "[" + (p.Settings.MinRfBlockOn ? OnSym : OffSym) + " " + (p.Settings.MinAlarmOn ? OnSym : OffSym) + "] " + p.MinStr + " " + p.UnitStr,
+                        CELL_WIDTH, "[" + (p.Settings.MaxRfBlockOn ? OnSym : OffSym) + " " + (p.Settings.MaxAlarmOn ? OnSym : OffSym) + "] " + p.MaxStr + " " + p.UnitStr,
                         CELL_WIDTH, p.ScaleStr + " " + p.UnitStr,
                         50, p.CalcStr,
                         "par", "par", "par",
@@ -3043,8 +3043,7 @@ namespace DeviceManager
         }
 
         /// <summary>
-        /// A device carrying the polling state used by CreateReq. lifeTime starts at MAX_LIFE_TIME,
-        /// the same 3 that CreateReq assigns.
+        /// A device carrying the polling state used by CreateReq. lifeTime starts at MAX_LIFE_TIME.
         /// </summary>
         public class DevCtr : ZalveFen.TPv3.Device
         {

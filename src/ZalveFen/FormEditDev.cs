@@ -63,13 +63,13 @@ namespace ZalveFen
                     // The row is added before its cells are looked up by column name, because that
                     // lookup needs the row to belong to the grid.
                     dataGridViewEditPar.Rows.Add(row);
-                    if (par.Calc == 255) {
+                    if (par.Calc == (byte)Calc.FixedTab) {
                         row.Cells["ColumnCalc"].Style = readonlyStyle;
                         row.Cells["ColumnCalc"].ReadOnly = true;
                     }
-                    // Types 80 and 79 need at least six parameters. Par[5] is derived from Par[3]
+                    // The PA500 types need at least six parameters. Par[5] is derived from Par[3]
                     // and Par[4].
-                    if (dev.Type.value == 80 || dev.Type.value == 79) {
+                    if (dev.Type.value == (byte)DeviceType.TV_PA500_III || dev.Type.value == (byte)DeviceType.TV_PA500_U) {
                         if (par == dev.Par[3] || par == dev.Par[4]) {
                             row.Cells["ColumnFormat"].Style = ifEqualsStyle;
                             row.Cells["ColumnScale"].Style = relationStyle;
@@ -159,7 +159,7 @@ namespace ZalveFen
                     e.Value = par.MaxStr;
                     break;
                 case "ColumnScale":
-                    if (dev.Type.value == 80 || dev.Type.value == 79) {
+                    if (dev.Type.value == (byte)DeviceType.TV_PA500_III || dev.Type.value == (byte)DeviceType.TV_PA500_U) {
                         if (par == dev.Par[3] || par == dev.Par[4]) {
                             ushort sc3;
                             sc3 = par.Scale;
@@ -183,7 +183,7 @@ namespace ZalveFen
                     e.Value = par.ScaleStr;
                     break;
                 case "ColumnFormat":
-                    if (dev.Type.value == 80 || dev.Type.value == 79) {
+                    if (dev.Type.value == (byte)DeviceType.TV_PA500_III || dev.Type.value == (byte)DeviceType.TV_PA500_U) {
                         if (par == dev.Par[3] || par == dev.Par[4] || par == dev.Par[5]) {
                             byte format;
                             // Par[3], Par[4] and Par[5] share one format and are changed in this
@@ -250,9 +250,9 @@ namespace ZalveFen
                     }
                     else {
                         if ((string)e.Value == Calc.TempTab.ToString()) {
-                            // For Par[3] and Par[4] of types 80 and 79, TempTab changes only the
+                            // For Par[3] and Par[4] of the PA500 types, TempTab changes only the
                             // mode. Every other row gets fixed values and a locked scale cell.
-                            if ((dev.Type.value != 80 && dev.Type.value != 79) || (par != dev.Par[3] && par != dev.Par[4])) {
+                            if ((dev.Type.value != (byte)DeviceType.TV_PA500_III && dev.Type.value != (byte)DeviceType.TV_PA500_U) || (par != dev.Par[3] && par != dev.Par[4])) {
                                 par.Format = 0x00;
                                 par.Scale = 130;
                                 par.Min = 0;

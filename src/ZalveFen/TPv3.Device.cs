@@ -502,10 +502,10 @@ namespace ZalveFen
                                 }
                                 else
                                 {
-                                    // 110 is DeviceType.DVB_SO. Its state comes from alarm events
-                                    // 0 and 1 alone: Warning when event 0 is set and event 1 is
-                                    // clear. evt[0] must hold at least two entries.
-                                    if (Type.value == 110)
+                                    // DVB_SO's state comes from alarm events 0 and 1 alone:
+                                    // Warning when event 0 is set and event 1 is clear. evt[0]
+                                    // must hold at least two entries.
+                                    if (Type.value == (byte)DeviceType.DVB_SO)
                                     {
                                         if (!evt[0][1].Val && evt[0][0].Val)
                                         {
