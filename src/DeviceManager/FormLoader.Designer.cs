@@ -32,7 +32,7 @@ namespace DeviceManager
             // 
             resources.ApplyResources(this.labelApp, "labelApp");
             this.labelApp.Name = "labelApp";
-            this.labelApp.DoubleClick += new System.EventHandler(this.label1_DoubleClick);
+            this.labelApp.DoubleClick += new System.EventHandler(this.labelApp_DoubleClick);
             // 
             // timer1
             // 

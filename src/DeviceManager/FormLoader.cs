@@ -175,7 +175,7 @@ namespace DeviceManager
             SendUdpMsg();
         }
 
-        private void label1_DoubleClick(object sender, EventArgs e)
+        private void labelApp_DoubleClick(object sender, EventArgs e)
         {
             if (!FormMain.loadFromFile || dataToSend != null || openFileDialog1.ShowDialog() != DialogResult.OK)
                 return;

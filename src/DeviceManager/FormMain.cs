@@ -274,7 +274,7 @@ namespace DeviceManager
             this.dataGridView1.ShowCellErrors = false;
             this.dataGridView1.ShowCellToolTips = false;
             this.dataGridView1.ColumnHeaderMouseClick += new System.Windows.Forms.DataGridViewCellMouseEventHandler(this.dataGridView1_ColumnHeaderMouseClick);
-            this.dataGridView1.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.dataGridView1_ColumnHeaderMouseDoubleClick);
+            this.dataGridView1.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.dataGridView1_MouseDoubleClick);
             this.dataGridView1.RowsAdded += new System.Windows.Forms.DataGridViewRowsAddedEventHandler(this.dataGridView1_RowsAdded);
             // 
             // ColumnName
@@ -1476,13 +1476,13 @@ namespace DeviceManager
                 }
                 catch (System.Threading.ThreadAbortException e)
                 {
-                    bool isOpened = false;
+                    bool closePort = false;
                     // SerialPortThreadClose aborts with true as the state, and that state tells
                     // this handler to close the port.
                     if (e.ExceptionState != null && typeof(bool) == e.ExceptionState.GetType())
                     {
-                        isOpened = (bool)e.ExceptionState;
-                        if (isOpened) { serialPort1.Close(); serialPort1.Dispose(); }
+                        closePort = (bool)e.ExceptionState;
+                        if (closePort) { serialPort1.Close(); serialPort1.Dispose(); }
                     }
 
                     // An abort ends the thread here. The tail below, which Invokes onto the UI
@@ -2593,36 +2593,36 @@ namespace DeviceManager
         /// </summary>
         private void Report(bool show)
         {
-            StringBuilder replacestr = new StringBuilder(Properties.Resources.HTMLheader);
+            StringBuilder html = new StringBuilder(Properties.Resources.HTMLheader);
             {
                 DateTime dt = DateTime.Now;
-                replacestr.Append(string.Format("<div class='par'>{0:G}</div>", dt.ToString("dd MMMM yyyy, HH:mm:ss",ci)));
-                replacestr.Append("<table width='100%' border='0' cellpadding='7' cellspacing='0'>");
+                html.Append(string.Format("<div class='par'>{0:G}</div>", dt.ToString("dd MMMM yyyy, HH:mm:ss",ci)));
+                html.Append("<table width='100%' border='0' cellpadding='7' cellspacing='0'>");
                 if (currHost != null)
                 {
                     // HOST INFO
-                    replacestr.Append(string.Format("<td colspan='6' align='center' class='head'>{0:G}</td>", (currHost.hostCfg.name.Data.Length > 0) ? currHost.hostCfg.name.Data : "&nbsp;"));
-                    replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.MacStr, (currHost.MacString.Length > 0) ? currHost.MacString : "&nbsp;", "par"));
+                    html.Append(string.Format("<td colspan='6' align='center' class='head'>{0:G}</td>", (currHost.hostCfg.name.Data.Length > 0) ? currHost.hostCfg.name.Data : "&nbsp;"));
+                    html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.MacStr, (currHost.MacString.Length > 0) ? currHost.MacString : "&nbsp;", "par"));
                     if(currHost.LdrInfo!=null)
                     {
-                        replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.LdrVerStr, currHost.LdrInfo.ToString(), "par"));
+                        html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.LdrVerStr, currHost.LdrInfo.ToString(), "par"));
                     }
-                    replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.HostVerStr, (currHost.ver.Length > 0) ? currHost.ver : "&nbsp;", "par"));
-                    replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.IpAddrStr, currHost.IpString, "par"));
-                    replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.MaskStr, currHost.MaskString, "par"));
-                    replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.GatewayStr, currHost.GatewayString, "par"));
-                    replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.HtmlPortStr, (currHost.httpCfg.Port).ToString(), "par"));
-                    replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.UdpPortStr, (currHost.hostCfg.udpPort).ToString(), "par"));
-                    replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.ModeStr, currHost.hostCfg.ConnTypeStr, "par"));
-                    replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.PhoneStr, (currHost.hostCfg.gsmPhone.Data.Trim().Length > 0) ? currHost.hostCfg.gsmPhone.Data : "&nbsp;", "par"));
-                    replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.RepSmsStr, (currHost.hostCfg.gsmRepTime).ToString(), "par"));
+                    html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.HostVerStr, (currHost.ver.Length > 0) ? currHost.ver : "&nbsp;", "par"));
+                    html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.IpAddrStr, currHost.IpString, "par"));
+                    html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.MaskStr, currHost.MaskString, "par"));
+                    html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.GatewayStr, currHost.GatewayString, "par"));
+                    html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.HtmlPortStr, (currHost.httpCfg.Port).ToString(), "par"));
+                    html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.UdpPortStr, (currHost.hostCfg.udpPort).ToString(), "par"));
+                    html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.ModeStr, currHost.hostCfg.ConnTypeStr, "par"));
+                    html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.PhoneStr, (currHost.hostCfg.gsmPhone.Data.Trim().Length > 0) ? currHost.hostCfg.gsmPhone.Data : "&nbsp;", "par"));
+                    html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.RepSmsStr, (currHost.hostCfg.gsmRepTime).ToString(), "par"));
                     if (currHost.type == ZalveFen.TPv3.DeviceType.TV_CPU5000_U || currHost.type == ZalveFen.TPv3.DeviceType.Host)
                     {
-                        replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.SmsLangStr, (currHost.SmsLangStr), "par"));
+                        html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.SmsLangStr, (currHost.SmsLangStr), "par"));
                     }
                     else
                     {
-                        replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.HisAndSmsLangStr, (currHost.SmsLangStr), "par"));
+                        html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.HisAndSmsLangStr, (currHost.SmsLangStr), "par"));
                     }
                     if (currHost.AddFields != null)
                     {
@@ -2631,28 +2631,28 @@ namespace DeviceManager
                             switch(param)
                             {
                                 case ParamID.DnsAddr:
-                                    replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.DnsIpStr, (currHost.hostCfg.DnsString.Length > 0) ? currHost.hostCfg.DnsString : "&nbsp;", "par"));
+                                    html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.DnsIpStr, (currHost.hostCfg.DnsString.Length > 0) ? currHost.hostCfg.DnsString : "&nbsp;", "par"));
                                     break;
                                 case ParamID.SmtpServer:
-                                    replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.SmtpServerStr, (currHost.hostCfg.Smtp.Data.Trim().Length > 0) ? (currHost.hostCfg.Smtp.Data) : "&nbsp;", "par"));
+                                    html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.SmtpServerStr, (currHost.hostCfg.Smtp.Data.Trim().Length > 0) ? (currHost.hostCfg.Smtp.Data) : "&nbsp;", "par"));
                                     break;
                                 case ParamID.Email:
-                                    replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.EmailStr, (currHost.hostCfg.Email.Data.Trim().Length > 0) ? (currHost.hostCfg.Email.Data) : "&nbsp;", "par"));
+                                    html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.EmailStr, (currHost.hostCfg.Email.Data.Trim().Length > 0) ? (currHost.hostCfg.Email.Data) : "&nbsp;", "par"));
                                     break;
                                 case ParamID.RS232:
-                                    replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, "RS-232:", Host.RS232_Settings.BaudStr[currHost.hostCfg.rs232.BaudIndex] + ", " + Host.RS232_Settings.CharLenStr[currHost.hostCfg.rs232.CharLenIndex] + ", " + Host.RS232_Settings.ParityStr[currHost.hostCfg.rs232.ParityIndex] + ", " + Host.RS232_Settings.StopBitStr[currHost.hostCfg.rs232.StopBitIndex], "par"));
+                                    html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, "RS-232:", Host.RS232_Settings.BaudStr[currHost.hostCfg.rs232.BaudIndex] + ", " + Host.RS232_Settings.CharLenStr[currHost.hostCfg.rs232.CharLenIndex] + ", " + Host.RS232_Settings.ParityStr[currHost.hostCfg.rs232.ParityIndex] + ", " + Host.RS232_Settings.StopBitStr[currHost.hostCfg.rs232.StopBitIndex], "par"));
                                     break;
                                 case ParamID.RstTime:
-                                    replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.RstStr, Host.RstTime.Mode[currHost.hostCfg.Rst.ModeIndex] + ", " + currHost.hostCfg.Rst.Time.ToString(Host.RstTime.TimeFormat[currHost.hostCfg.Rst.ModeIndex]), "par"));
+                                    html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.RstStr, Host.RstTime.Mode[currHost.hostCfg.Rst.ModeIndex] + ", " + currHost.hostCfg.Rst.Time.ToString(Host.RstTime.TimeFormat[currHost.hostCfg.Rst.ModeIndex]), "par"));
                                     break;
                                 case ParamID.SnmpData:
-                                    replacestr.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.SnmpStr+":", (currHost.Snmp.EnableSnmp ? (ResourceStrings.EnabledStr) : (ResourceStrings.DisabledStr)), "par"));
+                                    html.Append(string.Format(FORMAT_ADD_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.SnmpStr+":", (currHost.Snmp.EnableSnmp ? (ResourceStrings.EnabledStr) : (ResourceStrings.DisabledStr)), "par"));
                                     break;
                             }
                         }
                     }
 
-                    replacestr.Append("<td colspan='5' >&nbsp;</td>");
+                    html.Append("<td colspan='5' >&nbsp;</td>");
                 }
                 if (treeView1.Nodes.Count == 1)
                 {
@@ -2665,23 +2665,23 @@ namespace DeviceManager
                             // The fourth attribute line is optional and, when present, is appended
                             // to the device title.
                             if (device.Attr.Length > 3) sAttr4 = device.Attr[3];
-                            replacestr.Append(string.Format(FORMAT_DEV_ROW, FIRST_CELL_WIDTH, device.Name + "(" + device.Lan.ToString() + ") " + sAttr4, device.SerialNr, device.Attr[0], "head"));
+                            html.Append(string.Format(FORMAT_DEV_ROW, FIRST_CELL_WIDTH, device.Name + "(" + device.Lan.ToString() + ") " + sAttr4, device.SerialNr, device.Attr[0], "head"));
                             if (device.Par != null && device.Par.Length > 0)
                             {
-                                replacestr.Append(string.Format(FORMAT_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.ParameterStr, CELL_WIDTH, ResourceStrings.ValueStr, CELL_WIDTH, ResourceStrings.MinStr, CELL_WIDTH, ResourceStrings.MaxStr, CELL_WIDTH, ResourceStrings.ScaleStr, 50, DeviceManager.Properties.Settings.Default.Sort?(SORTstr+ResourceStrings.CalcStr): ResourceStrings.CalcStr, "ph", "ph", "ph", ""));
+                                html.Append(string.Format(FORMAT_PAR_ROW, FIRST_CELL_WIDTH, ResourceStrings.ParameterStr, CELL_WIDTH, ResourceStrings.ValueStr, CELL_WIDTH, ResourceStrings.MinStr, CELL_WIDTH, ResourceStrings.MaxStr, CELL_WIDTH, ResourceStrings.ScaleStr, 50, DeviceManager.Properties.Settings.Default.Sort?(SORTstr+ResourceStrings.CalcStr): ResourceStrings.CalcStr, "ph", "ph", "ph", ""));
 
                                 foreach (ZalveFen.TPv3.Device.Parameter p in device.Par)
                                 {
-                                    replacestr.Append(ParStrToHtmlStr(p));
+                                    html.Append(ParStrToHtmlStr(p));
                                 }
                             }
-                            replacestr.Append("<td colspan='5' >&nbsp;</td>");
+                            html.Append("<td colspan='5' >&nbsp;</td>");
                         }
                     }
                 }
-                replacestr.Append("</table></body></html>");
+                html.Append("</table></body></html>");
 
-                FormReport f = new FormReport(replacestr.ToString(), dt, ci);
+                FormReport f = new FormReport(html.ToString(), dt, ci);
                 if (show)
                 {
                     f.ShowDialog();
@@ -2725,7 +2725,7 @@ namespace DeviceManager
         /// A double click on the header flips the saved Sort setting, and the header mark and the
         /// grid follow at once. (Mono never raises ColumnHeaderMouseDoubleClick, hence the hit test.)
         /// </summary>
-        private void dataGridView1_ColumnHeaderMouseDoubleClick(object sender, MouseEventArgs e)
+        private void dataGridView1_MouseDoubleClick(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Left && dataGridView1.HitTest(e.X, e.Y).Type == DataGridViewHitTestType.ColumnHeader)
             {

@@ -530,7 +530,7 @@ namespace ZalveFen
                                     {
                                         // For other types, Warning shows if any parameter is in
                                         // alarm or any non-Info event is set.
-                                        if (!WarningToThreeView())
+                                        if (!WarningToTreeView())
                                         {
                                             if (ImageKey != "Connected")
                                             {
@@ -723,7 +723,7 @@ namespace ZalveFen
             /// True when any parameter is in alarm or any Warning or Alarm event is set. Null
             /// groups are skipped.
             /// </summary>
-            private bool WarningToThreeView()
+            private bool WarningToTreeView()
             {
                 if (par != null)
                 {

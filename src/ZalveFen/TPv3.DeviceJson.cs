@@ -38,11 +38,11 @@ namespace ZalveFen
                 ParseJson(strPreDevJson, deviceCfg);
 
                 // user defined devices
-                string strPostDevJson = Environment.CurrentDirectory + @"\" + DeviceManager.ResourceStrings.DevicesJsonFile;
+                string userDevJsonPath = Environment.CurrentDirectory + @"\" + DeviceManager.ResourceStrings.DevicesJsonFile;
 
-                if (File.Exists(strPostDevJson))
+                if (File.Exists(userDevJsonPath))
                 {
-                    strPreDevJson = File.ReadAllText(strPostDevJson);
+                    strPreDevJson = File.ReadAllText(userDevJsonPath);
                     ParseJson(strPreDevJson, deviceCfg);
                 }
 
@@ -117,19 +117,19 @@ namespace ZalveFen
                             case "Additional Parameters":
                                 if (t.Value.Type == JTokenType.Array)
                                 {
-                                    JArray thr = t.Value.Value<JArray>();
+                                    JArray groups = t.Value.Value<JArray>();
                                     
-                                    for (int mda = 0; mda < thr.Count; mda++)
+                                    for (int groupi = 0; groupi < groups.Count; groupi++)
                                     {
                                         // An array of groups. Each entry is [name, falseText,
                                         // trueText, event byte].
-                                        JArray lstr2 = thr[mda].Value<JArray>();
-                                        NameFlTrValue[] mod = new NameFlTrValue[lstr2.Count];
-                                        for (int modi = 0; modi < lstr2.Count; modi++)
+                                        JArray lstr2 = groups[groupi].Value<JArray>();
+                                        NameFlTrValue[] evtGroup = new NameFlTrValue[lstr2.Count];
+                                        for (int evti = 0; evti < lstr2.Count; evti++)
                                         {
-                                            mod[modi] = new NameFlTrValue(lstr2[modi][0].Value<string>(), lstr2[modi][1].Value<string>(), lstr2[modi][2].Value<string>(), lstr2[modi][3].Value<byte>());
+                                            evtGroup[evti] = new NameFlTrValue(lstr2[evti][0].Value<string>(), lstr2[evti][1].Value<string>(), lstr2[evti][2].Value<string>(), lstr2[evti][3].Value<byte>());
                                         }
-                                        evt.Add(mod);
+                                        evt.Add(evtGroup);
                                     }
                                 }
                                 break;

@@ -58,7 +58,7 @@ namespace DeviceManager.Tests
                     Timer t = new Timer { Interval = 1000 };
                     t.Tick += (s, e) => { t.Stop(); Open(Application.OpenForms.Cast<Control>().Last()); };
                     t.Start();
-                    Call(fl, "label1_DoubleClick", fl, EventArgs.Empty);
+                    Call(fl, "labelApp_DoubleClick", fl, EventArgs.Empty);
 
                     Assert.Equal(File.ReadAllBytes(path), StartTests.Field<byte[]>(fl, "dataToSend").Take(300));
                 }
