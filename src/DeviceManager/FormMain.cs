@@ -667,8 +667,7 @@ namespace DeviceManager
         /// </summary>
         public FormMain()
         {
-            byte langByte = Properties.Settings.Default.Lang;
-            switch (langByte)
+            switch (Properties.Settings.Default.Lang)
             {
                 case 1:
                     System.Threading.Thread.CurrentThread.CurrentUICulture = CultureInfo.CreateSpecificCulture("en-EN");
@@ -682,9 +681,7 @@ namespace DeviceManager
             this.ci = System.Threading.Thread.CurrentThread.CurrentUICulture;
             InitializeComponent();
 
-            System.Reflection.Assembly assem = System.Reflection.Assembly.GetExecutingAssembly();
-            System.Reflection.AssemblyName assemName = assem.GetName();
-            Version ver = assemName.Version;
+            Version ver = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             this.Text += " v"+ver.Major.ToString()+"."+ver.Minor.ToString()+"."+ver.Build+"."+ver.Revision;
             SelLang();
             // The order fixes the image indices: StartHost uses 0 for the host node and StartRS485
@@ -906,8 +903,7 @@ namespace DeviceManager
         /// </summary>
         private void SelLang()
         {
-            byte langByte= Properties.Settings.Default.Lang;
-            switch (langByte)
+            switch (Properties.Settings.Default.Lang)
             {
                 case 2: toolStripMenuItemDef.Image = toolStripMenuItemEn.Image = null;
                         toolStripMenuItemRu.Image = Properties.Resources.Sel16x16;

@@ -161,8 +161,7 @@ namespace ZalveFen
                 case "ColumnScale":
                     if (dev.Type.value == (byte)DeviceType.TV_PA500_III || dev.Type.value == (byte)DeviceType.TV_PA500_U) {
                         if (par == dev.Par[3] || par == dev.Par[4]) {
-                            ushort oldScale;
-                            oldScale = par.Scale;
+                            ushort oldScale = par.Scale;
                             par.ScaleStr = e.Value.ToString();
                             // If the setter keeps the old scale, nothing is passed on to Par[5].
                             if (par.Scale != oldScale) {

@@ -139,7 +139,7 @@ namespace ZalveFen
                 {
                     get
                     {
-                        float temp = (float)Val / (float)(Math.Pow(10, Format));
+                        float temp = Val / (float)(Math.Pow(10, Format));
                         return temp.ToString("F" + Format.ToString());
                     }
                 }
@@ -148,15 +148,14 @@ namespace ZalveFen
                 {
                     get
                     {
-                        float temp = (float)Min / (float)(Math.Pow(10, Format));
+                        float temp = Min / (float)(Math.Pow(10, Format));
                         return temp.ToString("F" + Format.ToString());
                     }
                     set
                     {
                         float ivalue;
                         // Text is parsed with the current culture.
-                        bool sus = float.TryParse(value, out ivalue);
-                        if (sus)
+                        if (float.TryParse(value, out ivalue))
                         {
                             try
                             {
@@ -180,14 +179,13 @@ namespace ZalveFen
                 {
                     get
                     {
-                        float temp = (float)Max / (float)(Math.Pow(10, Format));
+                        float temp = Max / (float)(Math.Pow(10, Format));
                         return temp.ToString("F" + Format.ToString());
                     }
                     set
                     {
                         float ivalue;
-                        bool sus = float.TryParse(value, out ivalue);
-                        if (sus)
+                        if (float.TryParse(value, out ivalue))
                         {
                             try
                             {
@@ -208,14 +206,13 @@ namespace ZalveFen
                 {
                     get
                     {
-                        float temp = (float)Scale / (float)(Math.Pow(10, Format));
+                        float temp = Scale / (float)(Math.Pow(10, Format));
                         return temp.ToString("F" + Format.ToString());
                     }
                     set
                     {
                         float ivalue;
-                        bool sus = float.TryParse(value, out ivalue);
-                        if (sus)
+                        if (float.TryParse(value, out ivalue))
                         {
                             try
                             {

@@ -159,8 +159,7 @@ namespace ZalveFen
                     // instead.
                     if (DeviceManager.Properties.Settings.Default.Sort && par != null)
                     {
-                        IOrderedEnumerable<Parameter> alpabNum = from p in par orderby p.UnitStr descending select p;
-                        return alpabNum.ToArray();
+                        return (from p in par orderby p.UnitStr descending select p).ToArray();
                     }
                     else
                     {
@@ -615,8 +614,7 @@ namespace ZalveFen
                                         }
                                         else
                                         {
-                                            Exception ex = new Exception(String.Format("Parameter[3,{0:D}] not found", data[2]));
-                                            throw ex;
+                                            throw new Exception(String.Format("Parameter[3,{0:D}] not found", data[2]));
                                         }
                                         break;
                                 }

@@ -462,8 +462,7 @@ namespace ZalveFen
                 /// </summary>
                 public static Data_ID NameID()
                 {
-                    Data_ID id = new Data_ID(0x01, 0x01);
-                    return id;
+                    return new Data_ID(0x01, 0x01);
                 }
 
                 /// <summary>
@@ -471,8 +470,7 @@ namespace ZalveFen
                 /// </summary>
                 public static Data_ID SerialID()
                 {
-                    Data_ID id = new Data_ID(0x01, 0x02);
-                    return id;
+                    return new Data_ID(0x01, 0x02);
                 }
                 #endregion
             }
