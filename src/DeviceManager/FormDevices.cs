@@ -247,8 +247,7 @@ namespace DeviceManager
                             }
                             List<byte> ldrData = new List<byte>();
                             ldrData.AddRange(ldr.Mac.GetAddressBytes());
-                            // Data becomes the MAC followed by two 0xFF bytes. For example,
-                            // 00-11-22-33-44-55 gives 00 11 22 33 44 55 FF FF.
+                            // Data becomes the MAC followed by two 0xFF bytes.
                             ldrData.AddRange(new byte[] { 255, 255 });
                             ldr.Data = ldrData.ToArray();
                             LdrObj obj = new LdrObj();
@@ -355,8 +354,7 @@ namespace DeviceManager
                 // With no selected row, this throws, and the dialog ends with Abort.
                 int selIndex = dataGridViewDev.SelectedRows[0].Index;
                 // objList must stay index-aligned with the grid rows, because the selected row
-                // index is used directly as the objList index. Every code path adds the grid row
-                // first and then the matching objList entry.
+                // index is used directly as the objList index.
                 currObj = objList[selIndex];
                 this.DialogResult = DialogResult.OK;
             }

@@ -1861,8 +1861,7 @@ namespace DeviceManager
                             deviceArray[i].SelectedImageKey = deviceArray[i].ImageKey = "Warning";
                             currHost_NodeRenew(deviceArray[i], EventArgs.Empty);
                         }
-                        // Each live device sets the bit of its task number. For example, one
-                        // device in T_Scan and one in T_GetValues give tasks = 2 | 8 = 10.
+                        // Each live device sets the bit of its task number.
                         tasks |= 1 << (byte)deviceArray[i].Task;
                     }
                     else
@@ -1928,9 +1927,8 @@ namespace DeviceManager
             else
             {
                 // With zero or one bit set, one request to address 0 covers the whole bus, and the
-                // loop finds the bit index. For example, tasks = 4 shifts to 2, 1, 0 and leaves
-                // req = 2, which is T_GetAllData. With tasks = 0 the first shift already gives 0,
-                // so req stays 0 and a Scan is sent.
+                // loop finds the bit index. With tasks = 0 the first shift already gives 0, so
+                // req stays 0 and a Scan is sent.
                 byte req = 0;
                 do
                 {

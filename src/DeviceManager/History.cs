@@ -66,7 +66,7 @@ namespace DeviceManager
                 // and zeroes the count, so the next line is numbered 1.
                 this.hisCount++;
                 // Each line is the number, a tab, then the text decoded as Windows Cyrillic (code
-                // page 1251). The third record, holding the bytes for "OK", gives "3\tOK".
+                // page 1251).
                 this.hisStr.Add(String.Format("{0:D}\t{1:G}", hisCount,
                     System.Text.Encoding.GetEncoding(1251).GetString(data)));
             }

@@ -2,9 +2,6 @@ using System;
 
 namespace DeviceManager
 {
-    /// <summary>
-    /// Both values are set only in the constructor, so handlers cannot change them.
-    /// </summary>
     public class ParseEventArgs : EventArgs
     {
         public bool AllData { get; private set; }

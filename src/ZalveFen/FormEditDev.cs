@@ -165,9 +165,9 @@ namespace ZalveFen
                             par.ScaleStr = e.Value.ToString();
                             // If the setter keeps the old scale, nothing is passed on to Par[5].
                             if (par.Scale != oldScale) {
-                                // Par[5] scale is always the sum of Par[3] and Par[4], e.g. 100 +
-                                // 250 = 350. The sum is computed as int, so 40000 + 30000 = 70000
-                                // is caught here and the edited scale is set back.
+                                // Par[5] scale is always the sum of Par[3] and Par[4]. The sum is
+                                // computed as int, so one over 65535 is caught here and the edited
+                                // scale is set back.
                                 int sum = dev.Par[3].Scale + dev.Par[4].Scale;
                                 if (sum > ushort.MaxValue) { par.Scale = oldScale; } else {
                                     dev.Par[5].Scale = Convert.ToUInt16(sum);

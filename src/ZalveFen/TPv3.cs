@@ -37,8 +37,7 @@ namespace ZalveFen
 
         /// <summary>
         /// A range that runs past the end is clipped to the bytes that remain, and null is returned
-        /// when offset is at or past the end. For example, 10 bytes with offset 8 and len 5 give 2
-        /// bytes.
+        /// when offset is at or past the end.
         /// </summary>
         public static byte[] GetSubArray(this byte[] data, int offset, int len)
         {
