@@ -1472,13 +1472,11 @@ namespace DeviceManager
                 }
                 catch (System.Threading.ThreadAbortException e)
                 {
-                    bool closePort = false;
                     // SerialPortThreadClose aborts with true as the state, and that state tells
                     // this handler to close the port.
                     if (e.ExceptionState != null && typeof(bool) == e.ExceptionState.GetType())
                     {
-                        closePort = (bool)e.ExceptionState;
-                        if (closePort) { serialPort1.Close(); serialPort1.Dispose(); }
+                        if ((bool)e.ExceptionState) { serialPort1.Close(); serialPort1.Dispose(); }
                     }
 
                     // An abort ends the thread here. The tail below, which Invokes onto the UI
